@@ -1,0 +1,31 @@
+using DesktopApp.ViewModels.UserControls;
+using ShinkoDBase;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace DesktopApp.Views.UserControls
+{
+    /// <summary>
+    /// TenKey.xaml 的互動邏輯
+    /// </summary>
+    public partial class TenKey : UserControl
+    {
+        private bool _isInitialized = false;
+        public TenKeyViewModel? ViewModel => (TenKeyViewModel?)base.DataContext;
+        /// <summary>
+        /// The DataContext is set before InitializeComponent, so bindings find the view model as
+        /// soon as the XAML loads.
+        /// </summary>
+        public TenKey(ItemCommonInfo item)
+        {
+            if (!_isInitialized)
+            {
+				// 設定item
+				base.DataContext = new TenKeyViewModel(item);
+                // 操作
+                this.InitializeComponent();
+                _isInitialized = true;
+            }
+        }
+    }
+}

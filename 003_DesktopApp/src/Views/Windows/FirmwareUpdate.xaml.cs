@@ -1,0 +1,70 @@
+using DesktopApp.Contracts.Services;
+using DesktopApp.Messages;
+using DesktopApp.Services;
+using DesktopApp.ViewModels.Windows;
+using RICU.Commands;
+using RICU.Models;
+using TalvilioDBase;
+using System.Text.RegularExpressions;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Wpf.Ui.Controls;
+
+namespace DesktopApp.Views.Windows;
+
+/// <summary>
+/// Interaction logic for FirmwareUpdate.xaml
+/// </summary>
+public partial class FirmwareUpdate
+{
+    private bool _isInitialized = false;
+    private readonly IDeviceManagerService _deviceManagerService;
+    public FirmwareUpdateViewModel ViewModel { get => (FirmwareUpdateViewModel)this.DataContext; }
+
+    public FirmwareUpdate(IDeviceManagerService deviceManagerService)
+    {
+        if (!_isInitialized)
+        {
+            InitializeComponent();
+            DataContext = new FirmwareUpdateViewModel();
+            _deviceManagerService = deviceManagerService;
+            _isInitialized = true;
+        }
+
+    }
+   
+     /// <summary>
+     /// This only acts when the sender is a standard TextBox; for any other sender the input passes
+     /// through.
+     /// </summary>
+     private void txt_prs_PreviewTextInput(object sender, TextCompositionEventArgs e)
+    {
+        if (sender is System.Windows.Controls.TextBox tb)
+        {
+            // Only digits, '-', '?' and '.' are accepted; any other typed text is rejected.
+            if (Regex.IsMatch(e.Text.ToString(), @"^[-?]*[0-9]*(?:\.[0-9]*)?$"))
+            {
+                // Further input is blocked once the text already holds more than three characters.
+                if (tb.Text.Length > 3)
+                    e.Handled = true;
+            }
+            else
+                e.Handled = true;
+        }
+    }
+
+    private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
+    {
+        if (sender is Wpf.Ui.Controls.PasswordBox txt)
+        {
+            int count = 0;
+            // The confirm button is enabled only when the typed number equals the active device's
+            // firmware check value; empty or non-numeric input disables it.
+            if (int.TryParse(txt.Password, out count))
+                fw_dialog.IsPrimaryButtonEnabled = (count == ViewModel.ActiveDevice.Firmware.PrsCheck);
+            else
+                fw_dialog.IsPrimaryButtonEnabled = false;
+        }
+    }
+}
