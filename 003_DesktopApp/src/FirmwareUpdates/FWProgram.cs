@@ -1,5 +1,5 @@
 using DesktopApp.Models;
-using ShinkoDBase;
+using TalvilioDBase;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -343,7 +343,7 @@ namespace DesktopApp.FirmwareUpdates
 			}
 			// The status word read back must equal the configured PrsCheck value before the next
 			// step may run.
-			int d = ShinkoDBase.Helpers.API.ConvHexToInt(toNumber);
+			int d = TalvilioDBase.Helpers.API.ConvHexToInt(toNumber);
 			if (d != Device.Firmware.PrsCheck)
 			{
 				return FWCommon.Err.PRS_No_Disable;
@@ -368,7 +368,7 @@ namespace DesktopApp.FirmwareUpdates
 			foreach (var item in Device.Firmware.RequestSetAddrs)
 			{
 				string addr = string.Empty;
-				string writeData = ShinkoDBase.Helpers.API.ConvShortToHex(item.Item2);
+				string writeData = TalvilioDBase.Helpers.API.ConvShortToHex(item.Item2);
 				// The first four characters of each entry give the register address, and Item2 is
 				// the value written to it.
 				string subCode = item.Item1.Substring(0, 4);
@@ -392,7 +392,7 @@ namespace DesktopApp.FirmwareUpdates
 
 				// Exceptions are caught and the step is judged by ComErrMk on the reply, which
 				// stays empty after a throw.
-				if (Device.ComCheck.ComErrMk(instrument, addr) != ShinkoDBase.Ecst.ComNoError)
+				if (Device.ComCheck.ComErrMk(instrument, addr) != TalvilioDBase.Ecst.ComNoError)
 				{
 					return FWCommon.Err.No_Response;
 				}
@@ -422,7 +422,7 @@ namespace DesktopApp.FirmwareUpdates
 				// other single-word steps.
 				readDt = Device.ComCheck.WriteDT(eqAddr, subCode, toNumber, setNumber, useReg, 1, 3_000);
 				comRes = Device.ComCheck.ComErrMk(Device.Firmware.Instrument, readDt);
-				if (comRes > ShinkoDBase.Ecst.ComNoError)
+				if (comRes > TalvilioDBase.Ecst.ComNoError)
 				{
 					return FWCommon.Err.Reset_Disable;
 				}
@@ -433,7 +433,7 @@ namespace DesktopApp.FirmwareUpdates
 				Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res);
 				// comRes still holds the result of the clear command, not of this read; the read
 				// result is only used through GetNData.
-				if (comRes == ShinkoDBase.Ecst.ComNoError)
+				if (comRes == TalvilioDBase.Ecst.ComNoError)
 				{
 					if (Device.ComCheck.SKCom.GetNData() != "0001")
 					{
@@ -660,7 +660,7 @@ namespace DesktopApp.FirmwareUpdates
 			{
 				string eqAddr;
 				ushort instrument = Device.Firmware.Instrument;
-				string writeData = ShinkoDBase.Helpers.API.Right("3695", 4);
+				string writeData = TalvilioDBase.Helpers.API.Right("3695", 4);
 				// Communication settings are reloaded after the boot-mode session so that the data
 				// clear uses the normal-mode settings again.
 				Device.ComCheck.LoadComSet();
@@ -715,7 +715,7 @@ namespace DesktopApp.FirmwareUpdates
 			// empty reply.
 			if (Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res) == Ecst.ComNoError)
 			{
-				short version = (short)ShinkoDBase.Helpers.API.ConvHexToInt(Device.ComCheck.SKCom.GetNData(null, 1));
+				short version = (short)TalvilioDBase.Helpers.API.ConvHexToInt(Device.ComCheck.SKCom.GetNData(null, 1));
 				Device.Firmware.VersionOld = "V" + MakeVersion(version);
 				return FWCommon.Err.NoError;
 			}
@@ -733,19 +733,19 @@ namespace DesktopApp.FirmwareUpdates
 		/// <returns>バージョン文字列</returns>
 		string MakeVersion(long value)
 		{
-			string wk = ShinkoDBase.Helpers.API.LongToHex(value, 4);
+			string wk = TalvilioDBase.Helpers.API.LongToHex(value, 4);
 			// With a zero leading digit the format is "d.mm", otherwise the first two hex digits
 			// are shown as a decimal major part, and the minor part is always the low byte in
 			// decimal padded to two digits. 0x0105 gives "1.05" and 0x1A0C gives "26.12".
-			if (ShinkoDBase.Helpers.API.Mid(wk, 1, 1) == "0")
+			if (TalvilioDBase.Helpers.API.Mid(wk, 1, 1) == "0")
 			{
-				wk = ShinkoDBase.Helpers.API.Mid(wk, 2, 1) + "."
-					+ ShinkoDBase.Helpers.API.Right("00" + ShinkoDBase.Helpers.API.ConvHexToInt(ShinkoDBase.Helpers.API.Right(wk, 2)).ToString(), 2);
+				wk = TalvilioDBase.Helpers.API.Mid(wk, 2, 1) + "."
+					+ TalvilioDBase.Helpers.API.Right("00" + TalvilioDBase.Helpers.API.ConvHexToInt(TalvilioDBase.Helpers.API.Right(wk, 2)).ToString(), 2);
 			}
 			else
 			{
-				wk = ShinkoDBase.Helpers.API.ConvHexToInt(ShinkoDBase.Helpers.API.Mid(wk, 1, 2)).ToString() + "."
-					+ ShinkoDBase.Helpers.API.Right("00" + ShinkoDBase.Helpers.API.ConvHexToInt(ShinkoDBase.Helpers.API.Right(wk, 2)).ToString(), 2);
+				wk = TalvilioDBase.Helpers.API.ConvHexToInt(TalvilioDBase.Helpers.API.Mid(wk, 1, 2)).ToString() + "."
+					+ TalvilioDBase.Helpers.API.Right("00" + TalvilioDBase.Helpers.API.ConvHexToInt(TalvilioDBase.Helpers.API.Right(wk, 2)).ToString(), 2);
 			}
 			return wk;
 		}

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ShinkoDBase;
+using TalvilioDBase;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -51,7 +51,7 @@ namespace DesktopApp.Models
         /// Rebuild is deferred to ContextIdle so it runs after pending bindings and layout settle;
         /// each change queues its own rebuild.
         /// </summary>
-        private void OnDevFlagChanged(DevFlag value)
+        partial void OnDevFlagChanged(DevFlag value)
             {
             System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
             {
@@ -63,7 +63,7 @@ namespace DesktopApp.Models
         /// Removing before adding keeps each flag subscribed once, even when the same flag object
         /// appears again in a new collection.
         /// </summary>
-        private void OnDevFlagsChanged(ObservableCollection<DevFlag> value)
+        partial void OnDevFlagsChanged(ObservableCollection<DevFlag> value)
             {
             foreach (var flag in _devFlags)
                 {
@@ -85,7 +85,7 @@ namespace DesktopApp.Models
                 }
             }
 
-        private void OnCommonInfosChanged(ObservableCollection<ItemCommonInfo> value)
+        partial void OnCommonInfosChanged(ObservableCollection<ItemCommonInfo> value)
             {
             System.Windows.Application.Current.Dispatcher.BeginInvoke(() =>
             {

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ShinkoDBase;
+using TalvilioDBase;
 using System.Collections.ObjectModel;
 using Wpf.Ui.Controls;
 using Wpf.Ui.Converters;

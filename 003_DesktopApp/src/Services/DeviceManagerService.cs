@@ -11,7 +11,7 @@ using MivevelIntegrated.Models;
 using System.Collections.Generic;
 using DesktopApp.Models;
 using DesktopApp.Contracts.Services;
-using DesktopApp.Class.Common;
+using static DesktopApp.Class.Common;
 using DesktopApp.Views.UserControls;
 using Wpf.Ui.Controls;
 using TalvilioDBase.Helpers;

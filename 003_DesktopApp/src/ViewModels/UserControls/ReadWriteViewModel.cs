@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using System.IO.Ports;
 using Wpf.Ui.Controls;
 using DesktopApp.Models;
-using ShinkoComm_V207;
+using TalvilioComm;
 
 namespace DesktopApp.ViewModels.UserControls
 {

@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DesktopApp.Class.Common;
+using static DesktopApp.Class.Common;
 using DesktopApp.Models;
-using ShinkoDBase;
+using TalvilioDBase;
 using Wpf.Ui.Controls;
 using System.Diagnostics.CodeAnalysis;
 

@@ -1,8 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DesktopApp.Properties;
-using ShinkoDBase;
-using ShinkoDBase.Helpers;
+using TalvilioDBase;
+using TalvilioDBase.Helpers;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,8 +1,8 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Win32;
-using ShinkoDBase;
-using ShinkoDBase.Helpers;
+using TalvilioDBase;
+using TalvilioDBase.Helpers;
 using DesktopApp.Contracts.Services;
 using DesktopApp.Models;
 using DesktopApp.Properties;

@@ -9,7 +9,7 @@ using DesktopApp.ViewModels.Pages;
 using DesktopApp.Views.Pages;
 using DesktopApp.Views.Windows;
 using Microsoft.Extensions.DependencyInjection;
-using ShinkoDBase;
+using TalvilioDBase;
 using Wpf.Ui;
 using Wpf.Ui.Abstractions;
 using Wpf.Ui.Controls;

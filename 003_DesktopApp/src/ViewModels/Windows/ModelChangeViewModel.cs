@@ -6,9 +6,8 @@ using CommunityToolkit.Mvvm.Input;
 using DesktopApp.Models;
 using DesktopApp.Properties;
 
-using Helper;
 
-using ShinkoDBase;
+using TalvilioDBase;
 
 using Wpf.Ui.Controls;
 

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DesktopApp.Models;
 using DesktopApp.Properties;
-using ShinkoDBase;
+using TalvilioDBase;
 using Wpf.Ui;
 using Wpf.Ui.Abstractions.Controls;
 using MessageBox = System.Windows.MessageBox;

@@ -1,7 +1,7 @@
 using DesktopApp.Contracts.Services;
 using DesktopApp.Services;
 using DesktopApp.ViewModels.UserControls;
-using ShinkoDBase;
+using TalvilioDBase;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;

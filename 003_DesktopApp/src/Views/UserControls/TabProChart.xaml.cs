@@ -8,7 +8,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using DesktopApp.ViewModels.UserControls;
 using System.Linq;
-using ShinkoDBase;
+using TalvilioDBase;
 using DesktopApp.Contracts.Services;
 
 namespace DesktopApp.Views.UserControls

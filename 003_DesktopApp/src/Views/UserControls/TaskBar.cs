@@ -1,8 +1,7 @@
 using DesktopApp.Contracts.Services;
-using DesktopApp.Log;
 using DesktopApp.Models;
 using DesktopApp.ViewModels.UserControls;
-using ShinkoDBase;
+using TalvilioDBase;
 using System;
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;

@@ -1,5 +1,5 @@
 using DesktopApp.ViewModels.UserControls;
-using ShinkoDBase;
+using TalvilioDBase;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -2,8 +2,6 @@ using DesktopApp.Contracts.Services;
 using DesktopApp.Messages;
 using DesktopApp.Services;
 using DesktopApp.ViewModels.Windows;
-using RICU.Commands;
-using RICU.Models;
 using TalvilioDBase;
 using System.Text.RegularExpressions;
 using System.Windows;

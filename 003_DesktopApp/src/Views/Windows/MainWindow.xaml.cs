@@ -8,7 +8,6 @@ using System.Windows.Media;       // DrawingVisual, Brush など
 using DesktopApp.Contracts.Services;
 using DesktopApp.ViewModels.Windows;
 
-using RICU.Command;
 using TalvilioComm;
 using DesktopApp.Models;
 using System.Windows.Controls;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Controls;
 using Wpf.Ui.Controls;
-using ShinkoDBase;
+using TalvilioDBase;
 using System.Windows.Data;
 
 namespace DesktopApp.Views.UserControls.CustomControls

@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DesktopApp.Contracts.ViewModels;
-using ShinkoDBase;
+using TalvilioDBase;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -21,7 +21,7 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
         /// Builds one monitor list per DevFlag, in the same order. DevNo later picks a list by
         /// position.
         /// </summary>
-        public QPM1MonitorData(ObservableCollection<ShinkoDBase.DevFlag> devFlags) {
+        public QPM1MonitorData(ObservableCollection<TalvilioDBase.DevFlag> devFlags) {
             DevItemFlags = [];
             foreach(var item in devFlags) {
                 ushort eqNo = 0;

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using ShinkoDBase;
+using TalvilioDBase;
 using System.Windows.Controls;
 
 namespace DesktopApp.Views.UserControls.MonitorControls {

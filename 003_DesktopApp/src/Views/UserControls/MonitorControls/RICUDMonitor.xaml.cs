@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DesktopApp.ViewModels.UserControls;
-using ShinkoDBase;
+using TalvilioDBase;
 
 namespace DesktopApp.Views.UserControls.MonitorControls
 {

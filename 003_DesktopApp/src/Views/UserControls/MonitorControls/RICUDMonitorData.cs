@@ -3,8 +3,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DesktopApp.Class.Common;
-using ShinkoDBase;
+using static DesktopApp.Class.Common;
+using TalvilioDBase;
 
 namespace DesktopApp.Views.UserControls.MonitorControls
 {
