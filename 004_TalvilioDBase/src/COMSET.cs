@@ -8,6 +8,10 @@ namespace TalvilioDBase
 	/// </summary>
 	public partial class COMSET : ObservableObject
 	{
+		[ObservableProperty] private ObservableCollection<string> portList = new();
+		[ObservableProperty] private string port = string.Empty;
+		[ObservableProperty] private bool allPortSelect;
+		[ObservableProperty] private bool isOnlineStart;
 		[ObservableProperty] private ObservableCollection<string> protocolList = new();
 		[ObservableProperty] private string protocol = string.Empty;
 		[ObservableProperty] private ObservableCollection<string> speedList = new();
