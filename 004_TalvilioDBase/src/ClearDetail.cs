@@ -5,6 +5,7 @@ namespace TalvilioDBase
 	/// </summary>
 	public class ClearDetail
 	{
+		public ushort Instrument { get; set; }
 		public string ClearContent { get; set; } = string.Empty;
 		public string ClearNote { get; set; } = string.Empty;
 		public List<(string, int, short)> ClearItemsInfo { get; set; } = new();

@@ -32,5 +32,7 @@ namespace TalvilioDBase
 		[ObservableProperty] private string content = string.Empty;
 		[ObservableProperty] private string detail = string.Empty;
 		[ObservableProperty] private bool status;
+		[ObservableProperty] private ushort bitNo;
+		[ObservableProperty] private bool isBitRW;
 	}
 }

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using System.Collections.ObjectModel;
 
 namespace TalvilioDBase
 {
@@ -23,5 +24,31 @@ namespace TalvilioDBase
 		[ObservableProperty] private HexFileParser hex = new();
 		[ObservableProperty] private string note = string.Empty;
 		[ObservableProperty] private List<(string addr, short value)> requestSetAddrs = new();
+		[ObservableProperty] private ushort instrument;
+		[ObservableProperty] private bool isWrite;
+		[ObservableProperty] private ushort writeStep;
+		[ObservableProperty] private bool isReWrite;
+		[ObservableProperty] private bool isBootMode;
+		public ObservableCollection<FWWriteSts> WriteStatus { get; } = new();
+
+		/// <summary>
+		/// Clears the result of the last version read or write.
+		/// </summary>
+		public void Reset()
+		{
+			VersionOld = string.Empty;
+			IsWrite = IsReWrite = IsBootMode = false;
+			WriteStep = 0;
+			WriteStatus.Clear();
+		}
+	}
+
+	/// <summary>
+	/// One line of the write progress: the step's text and its state (1 running, 2 done, 3 failed).
+	/// </summary>
+	public partial class FWWriteSts : ObservableObject
+	{
+		[ObservableProperty] private string content = string.Empty;
+		[ObservableProperty] private ushort status;
 	}
 }

@@ -29,5 +29,7 @@ namespace TalvilioDBase
 		[ObservableProperty] private string unit = string.Empty;
 		[ObservableProperty] private string explanation = string.Empty;
 		[ObservableProperty] private int requestToProduct;
+		[ObservableProperty] private string strHexValue = string.Empty;
+		[ObservableProperty] private ushort dataNo;
 	}
 }

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using System.Collections.ObjectModel;
 
 namespace TalvilioDBase
 {
@@ -30,5 +31,14 @@ namespace TalvilioDBase
 		[ObservableProperty] private ItemCommonInfo? itemRevWaitFromPLC;
 		[ObservableProperty] private ItemCommonInfo? itemSendWaitToPLC;
 		[ObservableProperty] private ItemCommonInfo? itemModelNumber;
+		[ObservableProperty] private string name = string.Empty;
+		[ObservableProperty] private ushort instrument;
+		[ObservableProperty] private bool isSelected;
+		[ObservableProperty] private ObservableCollection<ItemCommonInfo> systemItem = new();
+		[ObservableProperty] private ObservableCollection<SifBit> monitorSifItems = new();
+		[ObservableProperty] private ObservableCollection<SifBit> settingSifItems = new();
+		[ObservableProperty] private ObservableCollection<SifBit> plcSifItems = new();
+		[ObservableProperty] private ushort remMonitorItem;
+		[ObservableProperty] private ushort remSettingItem;
 	}
 }

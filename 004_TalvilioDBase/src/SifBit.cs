@@ -14,5 +14,8 @@ namespace TalvilioDBase
 		[ObservableProperty] private ushort bitNumber;
 		[ObservableProperty] private bool bitCheck;
 		[ObservableProperty] private ushort byteNumber;
+		[ObservableProperty] private int readWriteProperty;
+		[ObservableProperty] private string plcAddress = string.Empty;
+		[ObservableProperty] private bool bitIsHitTestVisible = true;
 	}
 }

@@ -31,7 +31,7 @@ namespace TalvilioComm
 		public List<ItemCommonInfo> CommonInfos { get; set; }
 		public List<ItemCommonInfo> SifCommonInfos { get; set; }
 		public List<ItemCommonInfo> AllCommon { get; set; }
-		public List<(string, ushort, short)> BlockRWItems { get; set; }
+		public List<(string Address, ushort Size, short TimeOut)> BlockRWItems { get; set; }
 		public List<(string, ushort, short)> BlockMonitorItems { get; set; }
 		public List<(string, ushort, short)> BlockUpdateItems { get; set; }
 

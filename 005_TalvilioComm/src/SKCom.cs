@@ -89,13 +89,17 @@ namespace TalvilioComm
 					? Encoding.ASCII.GetBytes(":" + Convert.ToHexString(pdu) + Lrc(pdu).ToString("X2") + "\r\n")
 					: [.. pdu, (byte)crc, (byte)(crc >> 8)];
 			}
-			int n = 0;
-			do
+			// The monitor timer and the screens share the port: one request at a time.
+			lock (Port)
 			{
-				last = Exchange(req);
+				int n = 0;
+				do
+				{
+					last = Exchange(req);
+				}
+				while (Check(last, eqAddr) != Ecst.ComNoError && ++n < retry);
+				return last;
 			}
-			while (Check(last, eqAddr) != Ecst.ComNoError && ++n < retry);
-			return last;
 		}
 
 		/// <summary>

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using TalvilioDBase;
 using System.Collections.ObjectModel;
 using Wpf.Ui.Controls;
-using Wpf.Ui.Converters;
 
 namespace DesktopApp.Models
     {

@@ -522,6 +522,7 @@ namespace DesktopApp.Services
             {
                 DataGridView dataGridView = new DataGridView();
                 dataGridView.DevFlags = device.DevFlags;
+                dataGridView.IsVisible = i < device.DisEqCount;
                 ListViews.Add(dataGridView);
             }
             device.ListViews = ListViews;

@@ -25,7 +25,6 @@ using TalvilioDBase;
 using ScottPlot;
 using Wpf.Ui.Appearance;
 using ScottPlot.WPF;
-using ScottPlot.Multiplots;
 
 namespace DesktopApp.ViewModels.UserControls;
 

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DesktopApp.Class;
 using DesktopApp.FirmwareUpdates;
-using DesktopApp.ModalDialogs;
 using DesktopApp.Models;
 using DesktopApp.Services;
 using DesktopApp.ViewModels.Pages;
@@ -307,8 +306,8 @@ public partial class FirmwareUpdateViewModel : ObservableObject
                 {
                     // The first four characters are a hex start address; cnt consecutive registers
                     // follow, e.g. 1000 with cnt 3 gives 1000H, 1001H, 1002H.
-                    string addr = item.addr[..4];
-                    ushort cnt = item.cnt;
+                    string addr = item.Address[..4];
+                    ushort cnt = item.Size;
                     var addrs = Convert.ToInt32(addr, 16);
                     int curAddr = 0;
 

@@ -5,6 +5,7 @@ using DesktopApp.Class;
 using DesktopApp.Models;
 using DesktopApp.Properties;
 using DesktopApp.Services;
+using TalvilioComm;
 using TalvilioDBase;
 
 namespace DesktopApp.ViewModels.Windows;

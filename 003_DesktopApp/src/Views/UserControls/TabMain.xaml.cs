@@ -243,5 +243,7 @@ namespace DesktopApp.Views.UserControls
         {
             GetExplanationOfParent();
         }
+
+        private void tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) => ViewModel.ChangeNodeCommand.Execute(e.NewValue);
     }
 }

@@ -27,5 +27,12 @@ namespace DesktopApp.Views.UserControls
                 _isInitialized = true;
             }
         }
+
+        private void Box_Loaded(object sender, RoutedEventArgs e) => ViewModel!.LoadedCommand.Execute(e);
+        private void Box_TextChanged(object sender, TextChangedEventArgs e) => ViewModel!.TextChangeCommand.Execute(e);
+        private void Box_MouseClick(object sender, System.Windows.Input.MouseButtonEventArgs e) => ViewModel!.MouseClickCommand.Execute(e);
+        private void Box_TextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) => ViewModel!.TextInputCommand.Execute(e);
+        private void Hex_TextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) => ViewModel!.TextInputHexCommand.Execute(e);
+        private void Time_TextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) => ViewModel!.TextInputTimeCommand.Execute(e);
     }
 }

@@ -1,5 +1,4 @@
 using DesktopApp.Contracts.Services;
-using DesktopApp.Messages;
 using DesktopApp.Services;
 using DesktopApp.ViewModels.Windows;
 using TalvilioDBase;
@@ -26,6 +25,7 @@ public partial class FirmwareUpdate
         {
             InitializeComponent();
             DataContext = new FirmwareUpdateViewModel();
+            Closing += (s, e) => ViewModel.ClosingCommand.Execute(e);
             _deviceManagerService = deviceManagerService;
             _isInitialized = true;
         }
@@ -51,6 +51,19 @@ public partial class FirmwareUpdate
                 e.Handled = true;
         }
     }
+
+    /// <summary>
+    /// A unit left in boot mode is rewritten only after the PRS number is typed into the dialog.
+    /// </summary>
+    private async void btn_rewrite_Click(object sender, RoutedEventArgs e)
+    {
+        (fw_dialog.Parent as Panel)?.Children.Remove(fw_dialog);
+        fw_dialog.Visibility = Visibility.Visible;
+        fw_dialog.DialogHost = fw_dialog_host;
+        await fw_dialog.ShowAsync();
+    }
+
+    private void fw_dialog_Closing(Wpf.Ui.Controls.ContentDialog sender, ContentDialogClosingEventArgs args) => ViewModel.DialogClosingCommand.Execute(args);
 
     private void TextBox_TextChanged(object sender, TextChangedEventArgs e)
     {

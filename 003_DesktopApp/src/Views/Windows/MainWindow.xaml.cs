@@ -11,7 +11,6 @@ using DesktopApp.ViewModels.Windows;
 using TalvilioComm;
 using DesktopApp.Models;
 using System.Windows.Controls;
-using RICUD;
 using Wpf.Ui.Abstractions;
 using Wpf.Ui.Controls;
 using System.ComponentModel;

@@ -1,6 +1,4 @@
 using DesktopApp.Contracts.Services;
-using DesktopApp.Controls;
-using DesktopApp.Helper;
 using DesktopApp.Properties;
 using DesktopApp.ViewModels.Windows;
 using TalvilioDBase;
@@ -39,6 +37,7 @@ namespace DesktopApp.Views.Windows
                 // The view model is created here rather than injected, so ViewModel returns null
                 // until this line has run.
                 this.DataContext = new PLCWindowViewModel();
+                Closing += (s, e) => ViewModel.ClosingCommand.Execute(e);
                 _deviceManagerService = deviceManagerService;
                 _isInitialized = true;
             }

@@ -24,6 +24,7 @@ namespace DesktopApp.Views.Windows
             {
                 this.InitializeComponent();
                 this.DataContext = new SearchPortViewModel();
+                Closing += (s, e) => ViewModel.ClosingCommand.Execute(e);
                 _isInitialized = true;
                 // The view model asks to close by raising a change for the property name
                 // "RequestClose"; renaming it on either side breaks closing.

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DesktopApp.Contracts.ViewModels;
 using TalvilioDBase;
 using System;
 using System.Collections.ObjectModel;
@@ -89,7 +88,7 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
                         // one bit in a copy of Value.
                         if (bitDetail.IsBitRW) bitDetail.PropertyChanged += async (s, e) => {
                             if (e.PropertyName == "Status") {
-                                int tempreadData = _itemFlag.Item.Value;
+                                int tempreadData = (int)_itemFlag.Item.Value;
 
                                 if (bitDetail.Status) {
                                     tempreadData |= (1 << bitDetail.BitNo);

@@ -1,0 +1,12 @@
+namespace DesktopApp.FirmwareUpdates
+{
+    /// <summary>
+    /// Firmware.WriteStep: 0 idle, WRITE_STEP while a write runs (the view model tests for 1).
+    /// </summary>
+    public enum FWStsStep
+    {
+        WRITE_STEP = 1,
+        WriteFinished,
+        UpdateError,
+    }
+}
