@@ -120,6 +120,9 @@ namespace Wpf.Ui.Controls
 		public static readonly DependencyProperty TitleProperty =
 			DependencyProperty.Register(nameof(Title), typeof(string), typeof(TitleBar));
 		public string? Title { get => (string?)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
+		public static readonly DependencyProperty HeaderProperty =
+			DependencyProperty.Register(nameof(Header), typeof(object), typeof(TitleBar));
+		public object? Header { get => GetValue(HeaderProperty); set => SetValue(HeaderProperty, value); }
 	}
 
 	public class NavigationView : Control, INavigationView
@@ -180,6 +183,12 @@ namespace Wpf.Ui.Controls
 		public static readonly DependencyProperty ValueProperty =
 			DependencyProperty.Register(nameof(Value), typeof(double?), typeof(NumberBox));
 		public double? Value { get => (double?)GetValue(ValueProperty); set => SetValue(ValueProperty, value); }
+		public static readonly DependencyProperty MinimumProperty =
+			DependencyProperty.Register(nameof(Minimum), typeof(double), typeof(NumberBox));
+		public static readonly DependencyProperty MaximumProperty =
+			DependencyProperty.Register(nameof(Maximum), typeof(double), typeof(NumberBox));
+		public double Minimum { get => (double)GetValue(MinimumProperty); set => SetValue(MinimumProperty, value); }
+		public double Maximum { get => (double)GetValue(MaximumProperty); set => SetValue(MaximumProperty, value); }
 	}
 
 	public class DataGrid : System.Windows.Controls.DataGrid { }

@@ -523,6 +523,10 @@ namespace DesktopApp.Services
                 DataGridView dataGridView = new DataGridView();
                 dataGridView.DevFlags = device.DevFlags;
                 dataGridView.IsVisible = i < device.DisEqCount;
+                if (dataGridView.IsVisible)
+                {
+                    dataGridView.DevFlag = device.DevFlags[i];
+                }
                 ListViews.Add(dataGridView);
             }
             device.ListViews = ListViews;

@@ -139,7 +139,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
             {
                 if (device.IsAvailable == true)
                 {
-                    ActiveDevice = device;
+                    ActiveDevice = _deviceDataService.ChangeActiveDevice(device);
                     break;
                 }
             }
