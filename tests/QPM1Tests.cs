@@ -44,7 +44,7 @@ namespace Tests
 		{
 			var p = new QPM1.Programs();
 			var models = p.GetDevModels();
-			Assert.Equal(16, models.Count);
+			Assert.Equal((17, 16), (models.Count, models[16].Instrument));
 			var m = models[0];
 			p.GetItemCommonInfo("04B8H", 0).Value = 5;
 			p.GetItemCommonInfo("04B9H", 0).Value = 1;

@@ -32,7 +32,7 @@ namespace Tests
 		{
 			var programs = new RICUA.Programs();
 			var models = programs.GetDevModels();
-			Assert.Equal(16, models.Count);
+			Assert.Equal((17, 16), (models.Count, models[16].Instrument));
 			var model = models[2];
 			programs.GetItemCommonInfo("0001H", 2).Value = 1;
 			Assert.Equal("RI-C1-2A", model.ModelNumber);

@@ -43,8 +43,8 @@ namespace Tests
 		public void DevModelFollowsModelCodeAndWritesBackOnce()
 		{
 			var programs = new RICUD.Programs();
-			var model = programs.GetDevModels()[3];
-			var code = programs.GetItemCommonInfo("0200H", 3);
+			var model = programs.GetDevModels()[16];
+			var code = programs.GetItemCommonInfo("0200H", 16);
 			code.Value = (long)ModelCodeType._TR320;
 			Assert.Equal("TR320", model.ModelNumber);
 			model.ItemFlags[0].BitDetails[(int)ModelCodeType._6000UIII].Status = true;

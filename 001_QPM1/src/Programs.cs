@@ -354,8 +354,8 @@ namespace QPM1
 		/// </summary>
 		public ObservableCollection<DevModel> GetDevModels()
 		{
-			// Only instruments 0 to 15 get a DEV model, while the item lists run from 0 to 16.
-			for (ushort i = 0; i < MaxInstrument; i++)
+			// Instruments 0 to 16 each get a DEV model, as the item lists do.
+			for (ushort i = 0; i <= MaxInstrument; i++)
 			{
 				Programs_DevFunc devModel = new Programs_DevFunc() { devModel = new DevModel() };
 

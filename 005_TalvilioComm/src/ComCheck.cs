@@ -58,6 +58,7 @@ namespace TalvilioComm
 		{
 			SetCom(ComSet.Protocol, ComSet.Speed, ComSet.Databit, ComSet.Parity, ComSet.Stopbit);
 			SKCom.TimeOut = ComSet.TimeOut;
+			SKCom.MaxRevWait = ComSet.MaxRevWait;
 			SKCom.SendWait = ComSet.Sendwait;
 		}
 

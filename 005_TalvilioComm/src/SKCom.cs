@@ -29,6 +29,7 @@ namespace TalvilioComm
 		internal string Protocol = string.Empty;
 		internal string PortName = string.Empty;
 		internal int TimeOut;
+		internal int MaxRevWait;
 		internal int SendWait;
 		string last;
 
@@ -125,14 +126,17 @@ namespace TalvilioComm
 				Thread.Sleep(SendWait);
 				Port.Write(req, 0, req.Length);
 				List<byte> rx = new();
+				// TimeOut is the wait for the reply to begin and between its bytes; MaxRevWait caps the whole reply.
 				DateTime end = DateTime.Now.AddMilliseconds(TimeOut);
+				DateTime cap = DateTime.Now.AddMilliseconds(MaxRevWait);
 				while (!Done(rx))
 				{
 					if (Port.BytesToRead > 0)
 					{
 						rx.Add((byte)Port.ReadByte());
+						end = DateTime.Now.AddMilliseconds(TimeOut);
 					}
-					else if (DateTime.Now > end)
+					else if (DateTime.Now > end || DateTime.Now > cap)
 					{
 						return null;
 					}

@@ -156,7 +156,7 @@ namespace RICUD
 		/// </summary>
 		public ObservableCollection<DevModel> GetDevModels()
 		{
-			for (ushort i = 0; i < MaxInstrument; i++)
+			for (ushort i = 0; i <= MaxInstrument; i++)
 			{
 				DevModel devModel = new DevModel() { Instrument = i, OptionVisible = false };
 				ItemFlag code = new ItemFlag() { Item = GetItemCommonInfo("0200H", i) };

@@ -226,8 +226,8 @@ namespace RICUA
 		/// </summary>
 		public ObservableCollection<DevModel> GetDevModels()
 		{
-			// Only instruments 0 to 15 get a DEV model, as in QPM1.
-			for (ushort i = 0; i < MaxInstrument; i++)
+			// Instruments 0 to 16 each get a DEV model, as in QPM1.
+			for (ushort i = 0; i <= MaxInstrument; i++)
 			{
 				Programs_DevFunc devModel = new Programs_DevFunc() { devModel = new DevModel() };
 

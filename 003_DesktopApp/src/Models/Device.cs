@@ -331,6 +331,7 @@ namespace DesktopApp.Models
                     devFlag.IsModelChange = false;
                     devFlag.IsCanOnline = IsOnline;
                     devFlag.IsOnline = IsOnline;
+                    devFlag.IsComErr = false;
                 }
                 else
                 {
