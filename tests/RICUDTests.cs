@@ -29,6 +29,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MonitorBitsCanBeSetOnlyOnAWritableRegister()
+		{
+			var programs = new RICUD.Programs();
+			Assert.All(new ItemFlag { Item = programs.GetItemCommonInfo("0106H", 0) }.BitDetails, b => Assert.True(b.IsBitRW));
+			Assert.All(new ItemFlag { Item = programs.GetItemCommonInfo("0103H", 0) }.BitDetails, b => Assert.False(b.IsBitRW));
+		}
+
+		[Fact]
 		public void ModelCodeChangeIsSeenByPropertyChanged()
 		{
 			var item = new RICUD.Programs().GetItemCommonInfo("0200H", 1);

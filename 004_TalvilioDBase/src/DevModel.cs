@@ -23,6 +23,18 @@ namespace TalvilioDBase
 	{
 		[ObservableProperty] private ItemCommonInfo item;
 		[ObservableProperty] private ObservableCollection<BitDetail> bitDetails = new(Enumerable.Range(0, 16).Select(_ => new BitDetail()));
+
+		/// <summary>
+		/// The bits of a register that the monitors write (RW, WOnly, RWParaErase, TrendReport) can be set.
+		/// </summary>
+		partial void OnItemChanged(ItemCommonInfo value)
+		{
+			bool isBitRW = value?.ReadWriteProperty is (int)RWType.RW or (int)RWType.WOnly or (int)RWType.RWParaErase or (int)RWType.TrendReport;
+			foreach (var bitDetail in BitDetails)
+			{
+				bitDetail.IsBitRW = isBitRW;
+			}
+		}
 	}
 
 	public partial class BitDetail : ObservableObject

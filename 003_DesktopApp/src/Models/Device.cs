@@ -101,6 +101,17 @@ namespace DesktopApp.Models
         }
 
         /// <summary>
+        /// A unit list that is replaced clears the program tab's ComboBox, which writes -1: the unit stays.
+        /// </summary>
+        partial void OnProGraphDevFlagSelectedChanged(int oldValue, int newValue)
+        {
+            if (newValue < 0)
+            {
+                ProGraphDevFlagSelected = oldValue;
+            }
+        }
+
+        /// <summary>
         /// About once a second while online, the monitor block of each online unit is read; the
         /// read/write dialog pauses it.
         /// </summary>
