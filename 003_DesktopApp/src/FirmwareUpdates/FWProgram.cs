@@ -430,9 +430,7 @@ namespace DesktopApp.FirmwareUpdates
 				//フラッシュリセットステータスの確認
 				subCode = "0001";
 				res = Device.ComCheck.ReadDT(eqAddr, subCode, setNumber, 2, 3_000);
-				Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res);
-				// comRes still holds the result of the clear command, not of this read; the read
-				// result is only used through GetNData.
+				comRes = Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res);
 				if (comRes == TalvilioDBase.Ecst.ComNoError)
 				{
 					if (Device.ComCheck.SKCom.GetNData() != "0001")
@@ -467,6 +465,7 @@ namespace DesktopApp.FirmwareUpdates
 			int i;
 			int j;
 			int startIdx_next = 0;
+			int startIdx_prev = Device.Firmware.HexStartAddr;
 			int adjOffset;
 
 			string toNumber = string.Empty;
@@ -536,7 +535,9 @@ namespace DesktopApp.FirmwareUpdates
 					{
 						afterOffsetFlag = false;
 					}
-					else if (Device.Firmware.Hex.HexData[idx].Offset < Device.Firmware.Hex.HexData[idx - 8].Offset)
+					// The wrap is found against the first record of the previous block, whatever
+					// its length; the first block is compared with itself.
+					else if (Device.Firmware.Hex.HexData[idx].Offset < Device.Firmware.Hex.HexData[startIdx_prev].Offset)
 					{
 						afterOffsetFlag = true;
 					}
@@ -565,6 +566,7 @@ namespace DesktopApp.FirmwareUpdates
 					// The progress value moves by one per record written, which matches the
 					// HexData.Count - HexStartAddr part of ProgressBarMax.
 					Device.ProgressBarValue += startIdx_next;
+					startIdx_prev = idx;
 					idx += startIdx_next;
 					startIdx_next = 0;
 				}

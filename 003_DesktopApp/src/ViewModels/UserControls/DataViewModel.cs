@@ -374,9 +374,9 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     private Task AllWrite(object sender)
     {
         Console.WriteLine("task: AllWrite");
-        // ContinueWith with an async lambda yields a Task<Task>, and the command waits only on the
-        // outer task. RWFinishCheck runs whether or not the online check allowed the download, so
-        // failures are reported too.
+        // The continuation runs on the UI thread, and Unwrap lets the command wait for the download
+        // and see its failures. RWFinishCheck runs whether or not the online check allowed the
+        // download, so failures are reported too.
         return ActiveDevice!.CheckOnline()
             .ContinueWith(async t2 =>
             {
@@ -385,7 +385,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                     await ActiveDevice.ALLInstrumentDownloadCommand.ExecuteAsync(ActiveDevice.DevFlagRW);
                 }
                 ActiveDevice.RWFinishCheck(t2.Result.dev_name, t2.Result.err_info, t2.Result.update_ok, t2.Result.action_ok, t2.Result.update_0x08);
-            })!;
+            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
     }
 
     /// <summary>
@@ -407,7 +407,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                     await ActiveDevice.ALLInstrumentUploadCommand.ExecuteAsync(ActiveDevice.DevFlagRW);
                 }
                 ActiveDevice.RWFinishCheck(t2.Result.dev_name, t2.Result.err_info, t2.Result.update_ok, t2.Result.action_ok, t2.Result.update_0x08);
-            })!;
+            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap();
     }
 
     /// <summary>
@@ -495,7 +495,8 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     [RelayCommand]
     private Task ALLExport(object sender)
     {
-        return Task.Run(() =>
+        // The dialog and the report run on the UI thread, which owns the dialog.
+        return Application.Current.Dispatcher.InvokeAsync(() =>
         {
             // Reports use a sibling "Report" folder of the same per-device tree.
             string dynamicReportsDirectory = System.IO.Path.Combine(
@@ -580,7 +581,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                 };
                 Process.Start(startInfo);
             }
-        });
+        }).Task;
     }
 
     private static List<ReportItem> GetReportItems(Device device, ObservableCollection<DevFlag> devFlags)

@@ -63,7 +63,7 @@ public partial class TabProChartViewModel : ObservableObject
     }
 
     /// <summary>
-    /// DevNo builds the bit labels only when it changes, so a new monitor (DevNo 0) first goes through unit 1.
+    /// Shows the selected unit's registers in the monitor.
     /// </summary>
     private void ShowDevNo()
     {
@@ -71,15 +71,12 @@ public partial class TabProChartViewModel : ObservableObject
         switch (MonitorData)
         {
             case QPM1MonitorData q:
-                if (q.ItemFlags == null) q.DevNo = 1;
                 q.DevNo = no;
                 break;
             case RICUAMonitorData a:
-                if (a.ItemFlags == null) a.DevNo = 1;
                 a.DevNo = no;
                 break;
             case RICUDMonitorData d:
-                if (d.ItemFlags == null) d.DevNo = 1;
                 d.DevNo = no;
                 break;
         }

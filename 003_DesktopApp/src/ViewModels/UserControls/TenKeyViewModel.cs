@@ -243,7 +243,7 @@ namespace DesktopApp.ViewModels.UserControls
                 StrDP = "E";
                 IsMINUS = true;
                 StrMINUS = "F";
-                NormalValue = item.DisplayValue ?? "";
+                HexValue = item.DisplayValue ?? "";
             }
             // Runs once here so that ValueSet and the bit toggles reflect the initial text before
             // any edit.
@@ -605,12 +605,12 @@ namespace DesktopApp.ViewModels.UserControls
                 // Scales the typed value to the stored integer by 10^DecimalPoint. With
                 // DecimalPoint 2, "12.34" becomes 1234, while "12.345" becomes 1234.5, which is
                 // not whole and is turned into NaN below, so entries with too many decimal places
-                // never yield a value.
-                ValueSet *= Math.Pow(10, Item.DecimalPoint);
+                // never yield a value. Rounding to 6 places drops the binary floating-point error
+                // of the multiplication, so "1.15" gives 115, not 114.99999999999999.
+                ValueSet = Math.Round(ValueSet * Math.Pow(10, Item.DecimalPoint), 6);
 
                 // Comparing against the value rounded to zero places is how excess decimal places
-                // are caught. Any fractional remainder, including one left by binary
-                // floating-point error in the multiplication, yields NaN.
+                // are caught: any fractional remainder yields NaN.
                 if (ValueSet != Math.Round(ValueSet, 0))
                 {
                     ValueSet = double.NaN;
@@ -757,7 +757,7 @@ namespace DesktopApp.ViewModels.UserControls
             {
                 // Validates only the typed fragment, not the resulting text, so a second '.' or a
                 // '-' in the middle can still be typed from the keyboard.
-                string pattern = @"^[-?]*[0-9]*(?:\.[0-9]*)?$";
+                string pattern = @"^-?[0-9]*(?:\.[0-9]*)?$";
 
                 if (Regex.IsMatch(e.Text.ToString(), pattern))
                 {

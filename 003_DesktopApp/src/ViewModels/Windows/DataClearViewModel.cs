@@ -45,8 +45,9 @@ public partial class DataClearViewModel:ObservableObject
     {
 		return Task.Run(() =>
         {
-	        // The message boxes and device calls run on the UI thread through the dispatcher.
-	        System.Windows.Application.Current.Dispatcher.Invoke(async () =>
+	        // The message boxes and device calls run on the UI thread through the dispatcher, and
+	        // the command waits for the whole clear.
+	        return System.Windows.Application.Current.Dispatcher.Invoke(async () =>
 	        {
 		        Console.WriteLine("Start task: DataClear");
                 var thisSend = sender as ClearDetail;
@@ -68,7 +69,7 @@ public partial class DataClearViewModel:ObservableObject
 					        try
 					        {
 						        // Single throws when zero or several entries match. The catch then
-						        // skips that item and moves on.
+						        // counts the item as failed, like a failing write.
 						        var thisInfo = ActiveDevice.ComCheck.CommonInfos.
 							        Single(x => (x.Instrument == noTarget) &&
 							             (x.Address == clearItemInfo.Item1));
@@ -100,6 +101,8 @@ public partial class DataClearViewModel:ObservableObject
 					        catch (Exception ex)
 					        {
 						        System.Console.WriteLine(ex.Message);
+						        retWritting = Ecst.NG;
+						        break;
 					        }
 				        }
 

@@ -90,12 +90,16 @@ public partial class PLCWindowViewModel : ObservableObject
     {
         // Runs on the thread pool and is not awaited by callers. Handlers are attached only after
         // both builds finish, so the Value assignments made during the build do not reach the
-        // handlers.
+        // handlers, and only while the node is still the selected one, once.
         return Task.Run(() =>
         {
             MakePlcItems(pLCModel);
             MakeSifItems(pLCModel);
-            AddHandler(pLCModel);
+            if (pLCModel == PlcTreeNode)
+            {
+                DelHandler(pLCModel);
+                AddHandler(pLCModel);
+            }
         });
     }
 
@@ -689,6 +693,9 @@ public partial class PLCWindowViewModel : ObservableObject
                 {
                     if (plcConfig.ModelInfos.Count == ActiveDevice.PlcTreeNodes.Count)
                     {
+                        // Handlers come off first, so a changed Instrument does not start a
+                        // rebuild of its own beside the one below.
+                        DelHandler(PlcTreeNode);
                         int cnt = 0;
                         foreach (PLCModel item in ActiveDevice.PlcTreeNodes)
                         {
@@ -704,7 +711,6 @@ public partial class PLCWindowViewModel : ObservableObject
                         // Rebuilds the current node from the loaded Disp values. Visibility is
                         // refreshed afterwards because the handlers were detached during the
                         // rebuild.
-                        DelHandler(PlcTreeNode);
                         MakePlcTreeNode(PlcTreeNode).ContinueWith((x) => { MakeDisplayModel(PlcTreeNode); });
                     }
                 }
@@ -750,8 +756,17 @@ public partial class PLCWindowViewModel : ObservableObject
     [RelayCommand]
     void Closing(System.ComponentModel.CancelEventArgs e)
     {
-        // Detaches from the current node's items so they stop calling into this view model after
-        // the window closes.
+        // Detaches from the current node's items, and from the SIF items and bits of every node
+        // built, so they stop calling into this view model after the window closes.
         DelHandler(PlcTreeNode);
+        foreach (PLCModel node in ActiveDevice.PlcTreeNodes)
+        {
+            foreach (ItemCommonInfo item in node.SystemItem)
+            {
+                item.PropertyChanged -= SifBitItem_PropertyChanged;
+                foreach (SifBit sifBit in item.ItemList.OfType<SifBit>())
+                    sifBit.PropertyChanged -= SifBit_PropertyChanged;
+            }
+        }
     }   
 }

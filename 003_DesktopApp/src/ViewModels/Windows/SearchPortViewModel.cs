@@ -147,11 +147,13 @@ namespace DesktopApp.ViewModels.Windows
                 // Each level probes once with the settings so far and only goes deeper if the
                 // device was not rejected. With 4 speeds, 2 data bits, 3 parities and 2 stop bits
                 // this is at most 4 + 8 + 24 + 48 = 84 probes for one port and protocol.
+                bool portActive = false;
                 foreach (string _speed in ActiveDevice.ComCheck.ComSet.SpeedList)
                 {
                     token.ThrowIfCancellationRequested();
                     ActiveDevice.ComCheck.ComSet.Speed = _speed;
                     var speedResult = await ConnectCheck(devFlag);
+                    portActive |= speedResult._IsPortActive;
                     if (!speedResult._IsDevice)
                         continue;
                     if (speedResult._IsCanOnline && speedResult._IsDevice)
@@ -191,8 +193,9 @@ namespace DesktopApp.ViewModels.Windows
                     }
                 }
 
-                // All false means nothing answered, and also covers empty lists.
-                return (false, false, false);
+                // Nothing went online: the result tells only whether the port opened, so that the
+                // caller tries the other protocols on a port that opened.
+                return (portActive, true, false);
             }
 
             return await Task.Run(async () =>
@@ -232,8 +235,9 @@ namespace DesktopApp.ViewModels.Windows
                 }
                 catch (OperationCanceledException)
                 {
+                    // The cancel goes on to SearchPort, which closes the port.
                     Console.WriteLine("Stop task: LoopSearchPortAsync");
-                    return (false, false, false);
+                    throw;
                 }
             }, token); // 將 token 傳遞給 Task.Run
         }
@@ -312,8 +316,8 @@ namespace DesktopApp.ViewModels.Windows
                             {
                                 var (_IsPortActive, _IsDevice, _IsCanOnline) = await ConnectCheck(devFlag);
 
-                                _IsOnlines[_id] = _IsCanOnline;
-                                devFlag.IsChecked = _IsOnlines[_id];
+                                _IsOnlines[i] = _IsCanOnline;
+                                devFlag.IsChecked = _IsOnlines[i];
                             }
                         }
                     }

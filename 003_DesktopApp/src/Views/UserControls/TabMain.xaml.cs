@@ -127,7 +127,7 @@ namespace DesktopApp.Views.UserControls
                 {
                     if (itemData.ReadWriteProperty == 0 || itemData.ReadWriteProperty==2)
                     {
-                        if (Regex.IsMatch(e.Text.ToString(), @"^[-?]*[0-9]*(?:\.[0-9]*)?$"))
+                        if (Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
                         {
                             if(itemData.ValueType==7)
                             {
@@ -199,7 +199,8 @@ namespace DesktopApp.Views.UserControls
                         {
                             Int32 value = (Int32)item.Value;
                             int index = -1;
-                            int.TryParse(item.DisplayValue, out index);
+                            if (!int.TryParse(item.DisplayValue, out index))
+                                index = -1;
                             // Value 2 with DisplayValue "3" queues a write through bit 1. Equal
                             // values mark the event handled so it stops bubbling.
                             if (value != index)

@@ -36,11 +36,11 @@ namespace DesktopApp.Views.UserControls
         }
 
         /// <summary>
-        /// Tests only the typed chunk, allowing digits, '-', '?' and one '.'.
+        /// Tests only the typed chunk, allowing digits, '-' and one '.'.
         /// </summary>
         private void NumericOnly(object sender, TextCompositionEventArgs e)
         {
-            if (!Regex.IsMatch(e.Text.ToString(), @"^[-?]*[0-9]*(?:\.[0-9]*)?$"))
+            if (!Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
             {
                 e.Handled = true;
             }

@@ -115,8 +115,9 @@ public partial class MainWindow : Wpf.Ui.INavigationWindow
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    System.Windows.MessageBox.Show(ex.Message, Properties.Resources.Software_Title, System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 }
 
                 // Resetting the flag lets the next true value raise the change again; this also

@@ -29,6 +29,8 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
                 ushort.TryParse(new string(item.Content.Where(char.IsNumber).ToArray()), out eqNo);
                 DevItemFlags.Add(GetInitDevMonitor(eqNo));
             }
+            // DevNo starts at 0, which raises no change, so device 0's bits are set up here.
+            GetBitDetails(DevNo);
         }
 
         /// <summary>

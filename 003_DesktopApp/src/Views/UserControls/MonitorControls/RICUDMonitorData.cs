@@ -31,6 +31,8 @@ namespace DesktopApp.Views.UserControls.MonitorControls
                 ushort.TryParse(string.Concat(_devFlag.Content.Where(char.IsNumber)), out _devNo);
                 DevItemFlags.Add(GetInitDevMonitor(_devNo));
             }
+            // DevNo starts at 0, which raises no change, so device 0's bits are set up here.
+            GetBitDetails(DevNo);
         }
 
         partial void OnDevNoChanged(ushort value)
