@@ -104,7 +104,7 @@ namespace QPM1
 								// 0394H (900 to 916) go to the SIF list and every other address
 								// goes to the general list.
 								UInt32 address = Convert.ToUInt32(item.Address.Substring(0, 4), 16);
-								if (address < 900 || address > 916)
+								if (address < SIFAddrStart || address > SIFAddrStop)
 								{
 									ALLitems.Add(item);
 								}
@@ -199,7 +199,7 @@ namespace QPM1
 				MakeItemList(item);
 				MakeDisplay(item);
 				MakeUnit(item);
-				MakeExplantion(item);
+				MakeExplanation(item);
 			}
 		}
 
@@ -227,8 +227,8 @@ namespace QPM1
 					}
 					else if (item.ValueType == 2)
 					{
-						UInt32 address200 = Convert.ToUInt32(item.Address.Substring(0, 4), 16);
-						if (address200 < 900 || address200 > 916)
+						UInt32 address = Convert.ToUInt32(item.Address.Substring(0, 4), 16);
+						if (address < SIFAddrStart || address > SIFAddrStop)
 						{
 							// Bits are listed from 15 down to 0, so list index 0 is bit 15.
 							for (int bitNo = 15; bitNo >= 0; bitNo--)
@@ -253,13 +253,13 @@ namespace QPM1
 			}
 		}
 
-		private void MakeExplantion(ItemCommonInfo item)
+		private void MakeExplanation(ItemCommonInfo item)
 		{
 			// Explanations are filled only for instrument 1 and only for non-SIF addresses.
 			if (item.Instrument == 1)
 			{
-				UInt32 address200 = Convert.ToUInt32(item.Address.Substring(0, 4), 16);
-				if (address200 < 900 || address200 > 916)
+				UInt32 address = Convert.ToUInt32(item.Address.Substring(0, 4), 16);
+				if (address < SIFAddrStart || address > SIFAddrStop)
 				{
 					item.Explanation = Properties.Resources.ResourceManager.GetString($"Explanation_{item.Address}")!;
 				}
@@ -357,12 +357,12 @@ namespace QPM1
 			// Instruments 0 to 16 each get a DEV model, as the item lists do.
 			for (ushort i = 0; i <= MaxInstrument; i++)
 			{
-				Programs_DevFunc devModel = new Programs_DevFunc() { devModel = new DevModel() };
+				Programs_DevFunc devFunc = new Programs_DevFunc() { devModel = new DevModel() };
 
-				devModel.devModel.Instrument = i;
-				devModel.devModel.OptionVisible = false; // 없음
+				devFunc.devModel.Instrument = i;
+				devFunc.devModel.OptionVisible = false; // 없음
 
-				devModel.devModel.ItemFlags = new ObservableCollection<ItemFlag>();
+				devFunc.devModel.ItemFlags = new ObservableCollection<ItemFlag>();
 				try
 				{
 					// ItemFlags[0] INPUT
@@ -382,7 +382,7 @@ namespace QPM1
 						Input.BitDetails[5].Content = Input.Item.ItemList[5].ToString();
 						Input.BitDetails[5].Status = Input.Item.Value == 5;
 						Input.BitDetails[5].Detail = Input.Item.ItemList[5].ToString();
-						devModel.devModel.ItemFlags.Add(Input);
+						devFunc.devModel.ItemFlags.Add(Input);
 					}
 
 					// ItemFlags[1] OUTPUT
@@ -403,7 +403,7 @@ namespace QPM1
 						Output.BitDetails[2].Content = Output.Item.ItemList[2].ToString();
 						Output.BitDetails[2].Status = Output.Item.Value == 2;
 						Output.BitDetails[2].Detail = Output.Item.ItemList[2].ToString();
-						devModel.devModel.ItemFlags.Add(Output);
+						devFunc.devModel.ItemFlags.Add(Output);
 					}
 
 					// ItemFlags[2] INTERLOCK
@@ -419,10 +419,10 @@ namespace QPM1
 						Interlock.BitDetails[1].Content = Interlock.Item.ItemList[1].ToString();
 						Interlock.BitDetails[1].Status = Interlock.Item.Value == 1;
 						Interlock.BitDetails[1].Detail = Interlock.Item.ItemList[1].ToString();
-						devModel.devModel.ItemFlags.Add(Interlock);
+						devFunc.devModel.ItemFlags.Add(Interlock);
 					}
 
-					foreach (ItemFlag itemFlag in devModel.devModel.ItemFlags)
+					foreach (ItemFlag itemFlag in devFunc.devModel.ItemFlags)
 					{
 						// A register Value change moves the selected position to match the
 						// register.
@@ -441,8 +441,8 @@ namespace QPM1
 								if (e.PropertyName == "Status" && bitDetail.Status)
 								{
 									Status_Change(itemFlag, bitDetail);
-									devModel.DevInfo_Change();
-									devModel.devModel!.IsValueChange = true;
+									devFunc.DevInfo_Change();
+									devFunc.devModel!.IsValueChange = true;
 								}
 							});
 						}
@@ -451,11 +451,11 @@ namespace QPM1
 						ItemFlags_Change(itemFlag);
 					}
 
-					devModel.devModel.PropertyChanged += devModel.DevInfo_PropertyChanged;
+					devFunc.devModel.PropertyChanged += devFunc.DevInfo_PropertyChanged;
 
-					devModel.DevInfo_Change();
+					devFunc.DevInfo_Change();
 
-					DevModels.Add(devModel.devModel);
+					DevModels.Add(devFunc.devModel);
 				}
 				catch (Exception ex)
 				{
@@ -652,8 +652,8 @@ namespace QPM1
 				PLCModel.DispRevWait = 250;
 				PLCModel.DispSendWait = 5;
 				PLCModel.DispModelNumber = 1;
-				PLCModel.RemMonitorItemMax = (ushort)20;
-				PLCModel.RemSettingItemMax = (ushort)20;
+				PLCModel.RemMonitorItemMax = 20;
+				PLCModel.RemSettingItemMax = 20;
 
 				PLCModel.PropertyChanged += ((object? s, PropertyChangedEventArgs e) => {
 					if (e.PropertyName == "IsRequestConfig")
