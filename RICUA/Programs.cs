@@ -123,7 +123,7 @@ namespace RICUA
 				MakeItemList(item);
 				MakeDisplay(item);
 				MakeUnit(item);
-				MakeExplantion(item);
+				MakeExplanation(item);
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace RICUA
 			}
 		}
 
-		private void MakeExplantion(ItemCommonInfo item)
+		private void MakeExplanation(ItemCommonInfo item)
 		{
 			// Explanations are filled only for instrument 1.
 			if (item.Instrument == 1)
@@ -229,12 +229,12 @@ namespace RICUA
 			// Instruments 0 to 16 each get a DEV model, as in QPM1.
 			for (ushort i = 0; i <= MaxInstrument; i++)
 			{
-				Programs_DevFunc devModel = new Programs_DevFunc() { devModel = new DevModel() };
+				Programs_DevFunc devFunc = new Programs_DevFunc() { devModel = new DevModel() };
 
-				devModel.devModel.Instrument = i;
-				devModel.devModel.OptionVisible = false; // 없음
+				devFunc.devModel.Instrument = i;
+				devFunc.devModel.OptionVisible = false; // 없음
 
-				devModel.devModel.ItemFlags = new ObservableCollection<ItemFlag>();
+				devFunc.devModel.ItemFlags = new ObservableCollection<ItemFlag>();
 				try
 				{
 					// ItemFlags[0] TYPE: the three positions of 0001H
@@ -246,9 +246,9 @@ namespace RICUA
 						Type.BitDetails[n].Status = Type.Item.Value == n;
 						Type.BitDetails[n].Detail = Type.Item.ItemList[n].ToString();
 					}
-					devModel.devModel.ItemFlags.Add(Type);
+					devFunc.devModel.ItemFlags.Add(Type);
 
-					foreach (ItemFlag itemFlag in devModel.devModel.ItemFlags)
+					foreach (ItemFlag itemFlag in devFunc.devModel.ItemFlags)
 					{
 						itemFlag.Item.PropertyChanged += ((object? s, PropertyChangedEventArgs e) => {
 							if (e.PropertyName == "Value")
@@ -263,19 +263,19 @@ namespace RICUA
 								if (e.PropertyName == "Status" && bitDetail.Status)
 								{
 									Status_Change(itemFlag, bitDetail);
-									devModel.DevInfo_Change();
-									devModel.devModel!.IsValueChange = true;
+									devFunc.DevInfo_Change();
+									devFunc.devModel!.IsValueChange = true;
 								}
 							});
 						}
 						ItemFlags_Change(itemFlag);
 					}
 
-					devModel.devModel.PropertyChanged += devModel.DevInfo_PropertyChanged;
+					devFunc.devModel.PropertyChanged += devFunc.DevInfo_PropertyChanged;
 
-					devModel.DevInfo_Change();
+					devFunc.DevInfo_Change();
 
-					DevModels.Add(devModel.devModel);
+					DevModels.Add(devFunc.devModel);
 				}
 				catch (Exception ex)
 				{
