@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Data;
-using static System.Net.Mime.MediaTypeNames;
 
 namespace DesktopApp.Models
     {

@@ -30,7 +30,7 @@ namespace DesktopApp.Models
         [ObservableProperty] private bool _monitorVisible;
         [ObservableProperty] private bool _devNumVisible = true;
         [ObservableProperty] private bool _actionVisible = true;
-        [ObservableProperty] private bool _dataDridVisible = true;
+        [ObservableProperty] private bool _dataGridVisible = true;
         [ObservableProperty] private int _maxEqCount;
         [ObservableProperty] private int _minDisEq;
         [ObservableProperty] private int _maxDisEq;
@@ -55,7 +55,7 @@ namespace DesktopApp.Models
         [ObservableProperty] private ItemNode _treeNode;
         [ObservableProperty] private string _explanation = string.Empty;
         [ObservableProperty] private bool _isOneSelected;
-        [ObservableProperty] private bool _isExitIntrucment;
+        [ObservableProperty] private bool _isExistInstrument;
         [ObservableProperty] private int _proGraphDevFlagSelected;
         [ObservableProperty] private bool _graphInit;
         [ObservableProperty] private bool _isGraphStart;
@@ -89,7 +89,7 @@ namespace DesktopApp.Models
         /// </summary>
         public ObservableCollection<ComErrInfo> ComErrHistories { get; } = new();
 
-        public bool _initilize;
+        public bool _initialized;
 
         private bool _isMonitoring;
         private readonly Dictionary<DevFlag, StreamWriter> _logWriters = new();
@@ -286,7 +286,7 @@ namespace DesktopApp.Models
                     for (int i = 0; i < size; i++)
                     {
                         var item = ComCheck.AllCommon.Find(x => x.Instrument == eqNo && x.Address == $"{start + i:X4}H");
-                        if (item != null && item.ReadWriteProperty is 0 or 2)
+                        if (item != null && item.ReadWriteProperty is (int)RWType.RW or (int)RWType.WOnly)
                         {
                             first ??= item;
                             int digits = item.ValueType == 7 ? 8 : 4;

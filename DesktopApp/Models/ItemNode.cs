@@ -35,7 +35,7 @@ namespace DesktopApp.Models
         private ObservableCollection<ItemCommonInfo> _items;
 
         [ObservableProperty]
-        private ObservableCollection<ItemNode> _childrens;
+        private ObservableCollection<ItemNode> _children;
 
         /// <summary>
         /// Both collections start empty so bindings and Add calls never meet null.
@@ -43,7 +43,7 @@ namespace DesktopApp.Models
         public ItemNode()
             {
             Items = [];
-            Childrens = [];
+            Children = [];
             }
         }
 

@@ -186,7 +186,7 @@ namespace DesktopApp.Services
                     if (e.PropertyName == nameof(device.ComCheck.ComSet.Protocol))
                     {
                         UpdateDevFlag(device);
-                        UpdateComBoBoxDevSelected(device);
+                        UpdateComboBoxDevSelected(device);
                     }
                     else if (e.PropertyName == nameof(device.ComCheck.ComSet.AllPortSelect))
                     {
@@ -252,7 +252,7 @@ namespace DesktopApp.Services
                     break;
             }
         }
-        private void UpdateComBoBoxDevSelected(Device device)
+        private void UpdateComboBoxDevSelected(Device device)
         {
             if (!device.IsAvailable)
             {
@@ -418,17 +418,17 @@ namespace DesktopApp.Services
 
                             // After every check change, the number of checked units is recounted:
                             // exactly one sets IsOneSelected, and one or more sets
-                            // IsExitIntrucment.
-                            ushort eqOneIndex = 0;
+                            // IsExistInstrument.
+                            ushort checkedCount = 0;
                             foreach (var item in device.DevFlags)
                             {
                                 if (item.IsChecked)
                                 {
-                                    eqOneIndex++;
+                                    checkedCount++;
                                 }
                             }
 
-                            if (eqOneIndex > 1 || eqOneIndex == 0)
+                            if (checkedCount > 1 || checkedCount == 0)
                             {
                                 device.IsOneSelected = false;
                             }
@@ -438,13 +438,13 @@ namespace DesktopApp.Services
                             }
 
 
-                            if (eqOneIndex > 0)
+                            if (checkedCount > 0)
                             {
-                                device.IsExitIntrucment = true;
+                                device.IsExistInstrument = true;
                             }
                             else
                             {
-                                device.IsExitIntrucment = false;
+                                device.IsExistInstrument = false;
                             }
                             // While online, units waiting for read/write without an error are
                             // gathered; setting IsShowRWScreen opens or closes the read/write
@@ -517,7 +517,7 @@ namespace DesktopApp.Services
         {
             // All list views share the device's one DevFlags collection, so a selection in one
             // view is the same object seen in the others.
-            ObservableCollection<DataGridView> ListViews = new();
+            ObservableCollection<DataGridView> listViews = new();
             for (int i = 0; i < device.MaxDisEq; i++)
             {
                 DataGridView dataGridView = new DataGridView();
@@ -527,9 +527,9 @@ namespace DesktopApp.Services
                 {
                     dataGridView.DevFlag = device.DevFlags[i];
                 }
-                ListViews.Add(dataGridView);
+                listViews.Add(dataGridView);
             }
-            device.ListViews = ListViews;
+            device.ListViews = listViews;
         }
 
         private void LoadDevConfig(Device device)
@@ -582,7 +582,7 @@ namespace DesktopApp.Services
 
                             if (Properties.Settings.Default.IsLicense)
                             {
-                                if (device.TabMainVisible && device.DataDridVisible)
+                                if (device.TabMainVisible && device.DataGridVisible)
                                 {
                                     for (int i = 0; i < device.DisEqCount; i++)
                                     {
@@ -640,7 +640,7 @@ namespace DesktopApp.Services
 
                 if (Properties.Settings.Default.IsLicense)
                 {
-                    if (device.TabMainVisible && device.DataDridVisible)
+                    if (device.TabMainVisible && device.DataGridVisible)
                     {
                         ListViewChange(device);
                     }
@@ -832,8 +832,8 @@ namespace DesktopApp.Services
         private void InitPath(Device device)
         {
             var myDocumentPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "TALVILIO LORBEVIO");
-            var appDataPath = Path.Combine(myDocumentPath, "SWC-RIOx01M_V101");
-            device.LogDirPathDisplay = appDataPath;
+            var appDocumentPath = Path.Combine(myDocumentPath, "SWC-RIOx01M_V101");
+            device.LogDirPathDisplay = appDocumentPath;
             if (!Directory.Exists(device.LogDirPathDisplay))
             {
                 Directory.CreateDirectory(device.LogDirPathDisplay);
@@ -1039,7 +1039,7 @@ namespace DesktopApp.Services
             {
                 // Setup runs once per device. The order matters: flags, then communication, views,
                 // graph, saved config, then protocol correction.
-                if (!device._initilize)
+                if (!device._initialized)
                 {
                     InitDevFlag(device);
                     InitComm(device);
@@ -1047,8 +1047,8 @@ namespace DesktopApp.Services
                     InitGraph(device);
                     LoadDevConfig(device);
                     UpdateDevFlag(device);
-                    UpdateComBoBoxDevSelected(device);
-                    device._initilize = true;
+                    UpdateComboBoxDevSelected(device);
+                    device._initialized = true;
                 }
             }
             else
@@ -1120,15 +1120,14 @@ namespace DesktopApp.Services
                 _dialog.Closing += _dialog_Set_Closing;
                 tenkey.PreviewKeyDown -= Tenkey_PreviewKeyDown;
                 tenkey.PreviewKeyDown += Tenkey_PreviewKeyDown;
-                var result = await _dialog.ShowAsync(cancellationToken);
+                await _dialog.ShowAsync(cancellationToken);
             });
 #pragma warning restore CS4014
         }
 
         private async void _dialog_Set_Closing(ContentDialog sender, ContentDialogClosingEventArgs args)
         {
-            object content = sender.Content;
-            if (content is TenKey tenkey)
+            if (sender.Content is TenKey tenkey)
             {
                 if (args.Result == ContentDialogResult.Secondary)
                 {
@@ -1243,7 +1242,7 @@ namespace DesktopApp.Services
                     _dialog.Closing += _dialog_RW_Closing;
 
 
-                    var result = await _dialog.ShowAsync(cancellationToken);
+                    await _dialog.ShowAsync(cancellationToken);
                 }
                 else
                 {
@@ -1453,7 +1452,7 @@ namespace DesktopApp.Services
         private string CustomFormatter(int pos, double value)
         {
             // long.MinValue is treated like NaN as a "no value" marker and is shown as empty text.
-            if (double.IsNaN(value) || (value == (double)long.MinValue))
+            if (double.IsNaN(value) || (value == long.MinValue))
             {
                 return string.Empty;
             }
@@ -1613,9 +1612,9 @@ namespace DesktopApp.Services
             return ListDevices;
         }
 
-        public Device ChangeActiveDevice(Device _activeDevice)
+        public Device ChangeActiveDevice(Device activeDevice)
         {
-            return ActiveDevice = _activeDevice;
+            return ActiveDevice = activeDevice;
         }
 
         public Device GetActiveDevice() { return ActiveDevice; }
@@ -1744,11 +1743,11 @@ namespace DesktopApp.Services
             // The theme is applied while loading, so it takes effect before any window is built.
             if (File.Exists(appLocalPath))
             {
-                var _systemConfig = XmlSerializerService.DeserilazeFromXml<SystemConfig>(appLocalPath);
-                if (_systemConfig != null)
+                var systemConfig = XmlSerializerService.DeserializeFromXml<SystemConfig>(appLocalPath);
+                if (systemConfig != null)
                 {
-                    Wpf.Ui.Appearance.ApplicationThemeManager.Apply(_systemConfig.CurrentTheme);
-                    return _systemConfig;
+                    Wpf.Ui.Appearance.ApplicationThemeManager.Apply(systemConfig.CurrentTheme);
+                    return systemConfig;
                 }
             }
             // Null means no saved file or an unreadable one; callers check SystemConfig for null

@@ -17,7 +17,7 @@ namespace DesktopApp.Services
         /// <summary>
         /// Null when the file cannot be read as a T.
         /// </summary>
-        public static T? DeserilazeFromXml<T>(string fileName) where T : class
+        public static T? DeserializeFromXml<T>(string fileName) where T : class
         {
             try
             {

@@ -11,7 +11,7 @@ public interface IDeviceManagerService
 {
     IEnumerable<Device> GetDevices();
 
-    Device ChangeActiveDevice(Device _activeDevice);
+    Device ChangeActiveDevice(Device activeDevice);
 
     Device GetActiveDevice();
 

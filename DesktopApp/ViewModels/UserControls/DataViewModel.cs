@@ -33,7 +33,7 @@ namespace DesktopApp.ViewModels.UserControls;
 /// </summary>
 public partial class DataViewModel : ObservableObject, INavigationAware
 {
-    private readonly IDeviceManagerService _deviceDataService;
+    private readonly IDeviceManagerService _deviceManagerService;
     private bool _isInitialized = false;
     [ObservableProperty] private Device? _activeDevice;
     [ObservableProperty] private TaskBar? _taskBar;
@@ -51,12 +51,12 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     private PLCWindow PLCWindow { get; set; }
     private FirmwareUpdate FirmwareUpdate { get; set; }
 
-    public DataViewModel(IDeviceManagerService deviceDataService)
+    public DataViewModel(IDeviceManagerService deviceManagerService)
     {
         if (!_isInitialized)
         {
-            _deviceDataService = deviceDataService;
-            TaskBar = new TaskBar(this, deviceDataService);
+            _deviceManagerService = deviceManagerService;
+            TaskBar = new TaskBar(this, deviceManagerService);
             // Opening the com settings flyout rebuilds the port name from the device's current
             // ComSet.
             TaskBar.Com_Set_Flyout.Opened += Flyout_Opened;
@@ -64,9 +64,9 @@ public partial class DataViewModel : ObservableObject, INavigationAware
             // device differs from the one shown here.
             TaskBar.Com_Set_Flyout.Closed += Flyout_Closed;
             TaskBar.Dev_Info_Flyout.Closed += Flyout_Closed;
-            MainContent = new TabMain(deviceDataService);
-            ProGraphContent = new TabProChart(deviceDataService);
-            GraphContent = new TabGraph(deviceDataService);
+            MainContent = new TabMain(deviceManagerService);
+            ProGraphContent = new TabProChart(deviceManagerService);
+            GraphContent = new TabGraph(deviceManagerService);
             GraphContent.Graph_Set_Flyout.Closed += Flyout_Closed;
             IsLicense = Settings.Default.IsLicense;
 
@@ -98,7 +98,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
 
     private void Flyout_Closed(Wpf.Ui.Controls.Flyout sender, RoutedEventArgs args)
     {
-        if (ActiveDevice!.Equals(_deviceDataService.GetActiveDevice()) == false)
+        if (ActiveDevice!.Equals(_deviceManagerService.GetActiveDevice()) == false)
         {
             OnNavigatedToAsync();
         }
@@ -127,19 +127,19 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     private void InitializeViewModel()
     {
         // The license is reloaded on every navigation, before the active device is resolved.
-        _deviceDataService.LoadLicense();
+        _deviceManagerService.LoadLicense();
 
         //選択中のデバイスがない場合は接続ありの先頭にセット
-        ActiveDevice = _deviceDataService.GetActiveDevice();
+        ActiveDevice = _deviceManagerService.GetActiveDevice();
         // The fallback is the first available device in service order. If the service already has
         // an active device, it is used even when unavailable.
         if (ActiveDevice == null)
         {
-            foreach (var device in _deviceDataService.GetDevices())
+            foreach (var device in _deviceManagerService.GetDevices())
             {
                 if (device.IsAvailable == true)
                 {
-                    ActiveDevice = _deviceDataService.ChangeActiveDevice(device);
+                    ActiveDevice = _deviceManagerService.ChangeActiveDevice(device);
                     break;
                 }
             }
@@ -224,7 +224,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
         // An unavailable device, or a file that deserializes to null, returns without any message.
         if (device.IsAvailable == true)
         {
-            var setData = XmlSerializerService.DeserilazeFromXml<ItemConfig>(fileName);
+            var setData = XmlSerializerService.DeserializeFromXml<ItemConfig>(fileName);
             if (setData != null)
             {
                 // A file is applied only when its PRS matches the device and its version equals
@@ -238,27 +238,27 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                         {
                             List<int> list = [];
                             int oldTarget = -1;
-                            foreach (var _item in setData.ItemLists)
+                            foreach (var fileItem in setData.ItemLists)
                             {
                                 try
                                 {
                                     // Single throws when no entry or more than one entry matches,
                                     // so such file items drop into the catch and are skipped
                                     // without changing any value.
-                                    var item = device.ComCheck.CommonInfos.Single(x => x.Instrument == _item.Instrument && x.Address == _item.Address);
+                                    var item = device.ComCheck.CommonInfos.Single(x => x.Instrument == fileItem.Instrument && x.Address == fileItem.Address);
                                     if (item != null)
                                     {
-                                        if (item.Value != _item.Value)
+                                        if (item.Value != fileItem.Value)
                                         {
-                                            item.Value = _item.Value;
+                                            item.Value = fileItem.Value;
                                             // An instrument is added only when its number differs
                                             // from the previous changed item. File items sorted by
                                             // instrument give, for example, changes on 1, 1, 2 and
                                             // a list of [1, 2]. Interleaved items can add the same
                                             // number twice, which only sets the same flags again.
-                                            if (oldTarget != _item.Instrument)
+                                            if (oldTarget != fileItem.Instrument)
                                             {
-                                                oldTarget = _item.Instrument;
+                                                oldTarget = fileItem.Instrument;
                                                 list.Add(oldTarget);
                                                 device.DevFlags[oldTarget].IsFileData = true;
                                                 device.DevFlags[oldTarget].IsCopyData = false;
@@ -337,14 +337,14 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                                 string getAddress = string.Format("{0:X4}H", offsetIndex);
                                 // Addresses with no entry or with duplicate entries throw in
                                 // Single and are skipped.
-                                var item1 = device.ComCheck.CommonInfos.Single(x => x.Instrument == noTarget && x.Address == getAddress);
-                                if (item1 != null)
+                                var info = device.ComCheck.CommonInfos.Single(x => x.Instrument == noTarget && x.Address == getAddress);
+                                if (info != null)
                                 {
                                     setData.ItemLists.Add(new ItemConfig.ItemInfo()
                                     {
-                                        Instrument = item1.Instrument,
-                                        Address = item1.Address,
-                                        Value = item1.Value
+                                        Instrument = info.Instrument,
+                                        Address = info.Address,
+                                        Value = info.Value
                                     });
                                 }
                             }
@@ -569,14 +569,14 @@ public partial class DataViewModel : ObservableObject, INavigationAware
                 report.SetParameters(reportParameters);
                 byte[] bytes = report.Render("PDF");
 
-                string cfilename = dlg.FileName;
-                File.WriteAllBytes(cfilename, bytes);
+                string pdfFileName = dlg.FileName;
+                File.WriteAllBytes(pdfFileName, bytes);
 
                 // The PDF is opened through shell execute with "msedge" as the program name.
                 var startInfo = new ProcessStartInfo
                 {
                     FileName = "msedge",
-                    Arguments = $@"""{cfilename}""",
+                    Arguments = $@"""{pdfFileName}""",
                     UseShellExecute = true,
                 };
                 Process.Start(startInfo);
@@ -670,7 +670,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
         {
             PLCWindow.Close();
         }
-        PLCWindow = new PLCWindow(_deviceDataService);
+        PLCWindow = new PLCWindow(_deviceManagerService);
         PLCWindow.ViewModel.ActiveDevice = ActiveDevice;
         PLCWindow.Show();
     }
@@ -678,7 +678,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     [RelayCommand]
     private void ShowDataClearScreen(object sender)
     {
-        DataClear = new DataClear(_deviceDataService);
+        DataClear = new DataClear(_deviceManagerService);
         DataClear.ViewModel.ActiveDevice = ActiveDevice;
         DataClear.Owner = Application.Current.MainWindow;
         DataClear.ShowDialog();
@@ -696,7 +696,7 @@ public partial class DataViewModel : ObservableObject, INavigationAware
     [RelayCommand]
     private void ShowFirmwareUpdateScreen(object sender)
     {
-        FirmwareUpdate = new FirmwareUpdate(_deviceDataService);
+        FirmwareUpdate = new FirmwareUpdate(_deviceManagerService);
         FirmwareUpdate.ViewModel.ActiveDevice = ActiveDevice;
         FirmwareUpdate.Owner = Application.Current.MainWindow;
         FirmwareUpdate.ShowDialog();

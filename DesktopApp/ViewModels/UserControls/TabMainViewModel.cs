@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using static DesktopApp.Class.Common;
 using DesktopApp.Models;
+using MivevelIntegrated.Models;
 using TalvilioDBase;
 using Wpf.Ui.Controls;
 using System.Diagnostics.CodeAnalysis;
@@ -33,11 +34,11 @@ public partial class TabMainViewModel : ObservableObject
     }
 
     [RelayCommand]
-    private void ChangeNode(object e)
+    private void ChangeNode(object selectedItem)
     {
         // A group node has no items of its own, so picking it falls through to its first child. A
         // group with no children changes nothing.
-        if (e is ItemNode node && ActiveDevice != null)
+        if (selectedItem is ItemNode node && ActiveDevice != null)
         {
             if (node.IsBranch)
             {
@@ -46,7 +47,7 @@ public partial class TabMainViewModel : ObservableObject
             }
             else
             {
-                ItemNode? child = node.Childrens.FirstOrDefault();
+                ItemNode? child = node.Children.FirstOrDefault();
                 if (child != null)
                 {
                     ChangeNode(child);
@@ -90,13 +91,13 @@ public partial class TabMainViewModel : ObservableObject
                         // added.
                         switch (device.DevicePRS)
                         {
-                            case 2030:
+                            case (int)MIVEVEL_PRSCode.RICUA:
                                 groupName = RICUA.GetGroupName(number);
                                 break;
-                            case 2053:
+                            case (int)MIVEVEL_PRSCode.RICUD:
                                 groupName = RICUD.GetGroupName(number);
                                 break;
-                            case 2087:
+                            case (int)MIVEVEL_PRSCode.QPM1:
                                 groupName = QPM1.GetGroupName(number);
                                 break;
                         }
@@ -126,7 +127,7 @@ public partial class TabMainViewModel : ObservableObject
                 return;
             }
 
-            foreach (ItemNode child in firstNode.Childrens)
+            foreach (ItemNode child in firstNode.Children)
             {
                 if (child.IsBranch)
                 {
@@ -139,21 +140,21 @@ public partial class TabMainViewModel : ObservableObject
         MakeVisibleNode(device);
     }
 
-    private void GetChildren(Device device, ItemNode children)
+    private void GetChildren(Device device, ItemNode groupNode)
     {
-        CollectionView branView = (CollectionView)CollectionViewSource.GetDefaultView(children.Items);
+        CollectionView branchView = (CollectionView)CollectionViewSource.GetDefaultView(groupNode.Items);
 
-        branView.GroupDescriptions.Clear();
-        branView.SortDescriptions.Clear();
+        branchView.GroupDescriptions.Clear();
+        branchView.SortDescriptions.Clear();
 
-        branView.Refresh();
+        branchView.Refresh();
 
         PropertyGroupDescription groupDescription = new PropertyGroupDescription("BranchNumber");
         groupDescription.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
 
-        branView.GroupDescriptions.Add(groupDescription);
+        branchView.GroupDescriptions.Add(groupDescription);
 
-        foreach (object? item in branView.Groups)
+        foreach (object? item in branchView.Groups)
         {
             if (item is CollectionViewGroup group)
             {
@@ -164,13 +165,13 @@ public partial class TabMainViewModel : ObservableObject
                     string branchName = string.Empty;
                     switch (device.DevicePRS)
                     {
-                        case 2030:
+                        case (int)MIVEVEL_PRSCode.RICUA:
                             branchName = RICUA.GetBranchName(number);
                             break;
-                        case 2053:
+                        case (int)MIVEVEL_PRSCode.RICUD:
                             branchName = RICUD.GetBranchName(number);
                             break;
-                        case 2087:
+                        case (int)MIVEVEL_PRSCode.QPM1:
                             branchName = QPM1.GetBranchName(number);
                             break;
                     }
@@ -196,7 +197,7 @@ public partial class TabMainViewModel : ObservableObject
                         itemNode.Items.Add(info);
                     }
 
-                    children.Childrens.Add(itemNode);
+                    groupNode.Children.Add(itemNode);
                 }
             }
         }
@@ -209,32 +210,32 @@ public partial class TabMainViewModel : ObservableObject
     /// </summary>
     private void MakeVisibleNode(Device device)
     {
-        bool isVisible = false;
+        bool selectedIsHidden = false;
 
         foreach (ItemNode groupNode in device.TreeNodes)
         {
-            bool isMinus = false;
-            foreach (ItemNode node in groupNode.Childrens)
+            bool hasVisibleBranch = false;
+            foreach (ItemNode node in groupNode.Children)
             {
                 if (node.IsVisible)
                 {
-                    isMinus = true;
+                    hasVisibleBranch = true;
                 }
 
                 if (node.Equals(device.TreeNode) && node.IsSelected && !node.IsVisible)
                 {
-                    isVisible = true;
+                    selectedIsHidden = true;
                 }
             }
-            groupNode.IsVisible = isMinus;
+            groupNode.IsVisible = hasVisibleBranch;
         }
 
-        if (isVisible)
+        if (selectedIsHidden)
         {
             ItemNode? groupNode = device.TreeNodes.FirstOrDefault();
             if (groupNode != null)
             {
-                ItemNode? node = groupNode.Childrens.FirstOrDefault();
+                ItemNode? node = groupNode.Children.FirstOrDefault();
                 if (node != null)
                 {
                     if (node.IsVisible)

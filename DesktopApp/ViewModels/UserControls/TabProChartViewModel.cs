@@ -2,6 +2,7 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DesktopApp.Models;
+using MivevelIntegrated.Models;
 using DesktopApp.Views.UserControls.MonitorControls;
 using ScottPlot.WPF;
 
@@ -38,15 +39,15 @@ public partial class TabProChartViewModel : ObservableObject
         // One monitor per model; each monitor data keeps one list of registers per unit.
         switch (newValue.DevicePRS)
         {
-            case 2030:
+            case (int)MIVEVEL_PRSCode.RICUA:
                 MonitorData = new RICUAMonitorData(newValue.DevFlags);
                 MonitorControl = new RICUAMonitor(this);
                 break;
-            case 2053:
+            case (int)MIVEVEL_PRSCode.RICUD:
                 MonitorData = new RICUDMonitorData(newValue.DevFlags);
                 MonitorControl = new RICUDMonitor(this);
                 break;
-            case 2087:
+            case (int)MIVEVEL_PRSCode.QPM1:
                 MonitorData = new QPM1MonitorData(newValue.DevFlags);
                 MonitorControl = new QPM1Monitor(this);
                 break;

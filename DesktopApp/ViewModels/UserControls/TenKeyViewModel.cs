@@ -143,7 +143,7 @@ namespace DesktopApp.ViewModels.UserControls
             CurrentRange = $"{CustomFormatter(item.DecimalPoint, item.MinValue)} {Resources.tenKeyLabeTo} {CustomFormatter(item.DecimalPoint, item.MaxValue)}";
 
             TimeType = item.ValueType == 3;
-            BitKey = item.ValueType == 2;
+            BitKey = item.ValueType == (int)ItemType.BitEnumerate;
             CharKey = !BitKey;
             NormalType = item.ValueType == 3 || item.ValueType == 1 ? false : true;
             HexType = item.ValueType == 1;
@@ -185,9 +185,9 @@ namespace DesktopApp.ViewModels.UserControls
                     MaxLength = 6;
                 }
 
-                IsDP = item.DecimalPoint != 0 ? true : false;
+                IsDP = item.DecimalPoint != 0;
                 StrDP = ".";
-                IsMINUS = item.MinValue < 0 ? true : false;
+                IsMINUS = item.MinValue < 0;
                 StrMINUS = "+/-";
                 NormalValue = item.DisplayValue ?? "";
 
@@ -199,7 +199,7 @@ namespace DesktopApp.ViewModels.UserControls
                     // The span from MinValue to MaxValue serves as the all-bits mask. For example,
                     // with MinValue 0 and MaxValue 15 the mask is 0b1111, and the "all" toggle
                     // reads as on only when every one of those bits is set in the value.
-                    long multiples = item.MaxValue - item.MinValue;
+                    long allBitsMask = item.MaxValue - item.MinValue;
 
                     int sum = 0;
                     // Always builds exactly 16 entries in both collections. AllClick and
@@ -233,7 +233,7 @@ namespace DesktopApp.ViewModels.UserControls
                         BitKeyValue.Add((bit & item.Value) == bit);
                     }
 
-                    IsAllBitKey = (item.Value & multiples) == multiples;
+                    IsAllBitKey = (item.Value & allBitsMask) == allBitsMask;
                 }
             }
             else if (HexType)
@@ -253,26 +253,26 @@ namespace DesktopApp.ViewModels.UserControls
         [RelayCommand]
         private void Click(object sender)
         {
-            if (sender is string Key)
+            if (sender is string label)
             {
                 char key = '\0';
 
                 // The multi-character key labels are mapped to single-letter codes so one switch
                 // can dispatch them. The letters W to Z fall outside the 'A' to 'F' range and so
                 // never reach InputChar.
-                if (Key.Equals("+/-"))
+                if (label.Equals("+/-"))
                 {
                     key = 'Z';
                 }
-                else if (Key.Equals("--"))
+                else if (label.Equals("--"))
                 {
                     key = 'W';
                 }
-                else if (Key.Equals("DEL"))
+                else if (label.Equals("DEL"))
                 {
                     key = 'X';
                 }
-                else if (Key.Equals("CE"))
+                else if (label.Equals("CE"))
                 {
                     key = 'Y';
                 }
@@ -280,7 +280,7 @@ namespace DesktopApp.ViewModels.UserControls
                 {
                     // Any other label is dispatched by its first character only. A label that
                     // matches no case does nothing.
-                    key = Key.ToCharArray()[0];
+                    key = label.ToCharArray()[0];
                 }
 
                 switch (key)
@@ -290,10 +290,10 @@ namespace DesktopApp.ViewModels.UserControls
                         InputSign();
                         break;
                     case 'X':
-                        DelAll();
+                        DeleteChar();
                         break;
                     case 'Y':
-                        DelChar();
+                        ClearAll();
                         break;
                     case '.':
                         InputDP();
@@ -309,14 +309,14 @@ namespace DesktopApp.ViewModels.UserControls
         [RelayCommand]
         private void BitClick(object sender)
         {
-            if (sender is ToggleButton radioButton)
+            if (sender is ToggleButton toggleButton)
             {
-                if (radioButton.Content is string Key)
+                if (toggleButton.Content is string label)
                 {
                     ushort bitIndex = 0;
                     // The bit index is taken from the digits in the button's label. If the label
                     // has no digits, the index stays 0 and bit 0 is toggled.
-                    ushort.TryParse(new string(Key.Where(char.IsNumber).ToArray()), out bitIndex);
+                    ushort.TryParse(new string(label.Where(char.IsNumber).ToArray()), out bitIndex);
 
                     double value = 0;
                     // Works from the current text. Non-numeric text counts as 0, and any fraction
@@ -325,7 +325,7 @@ namespace DesktopApp.ViewModels.UserControls
 
                     int sum = (int)value;
 
-                    if (radioButton.IsChecked == true)
+                    if (toggleButton.IsChecked == true)
                     {
                         sum |= 1 << bitIndex;
                     }
@@ -342,7 +342,7 @@ namespace DesktopApp.ViewModels.UserControls
         [RelayCommand]
         private void AllClick(object sender)
         {
-            if (sender is ToggleButton radioButton)
+            if (sender is ToggleButton toggleButton)
             {
                 if (BitKey)
                 {
@@ -351,7 +351,7 @@ namespace DesktopApp.ViewModels.UserControls
                     // unchanged.
                     int sum = 0;
 
-                    if (radioButton.IsChecked == true)
+                    if (toggleButton.IsChecked == true)
                     {
                         for (int i = 0; i < 16; i++)
                         {
@@ -488,10 +488,9 @@ namespace DesktopApp.ViewModels.UserControls
         }
 
         /// <summary>
-        /// Despite its name, this is the DEL key. It removes the selection or the single character
-        /// before the caret.
+        /// This is the DEL key. It removes the selection or the single character before the caret.
         /// </summary>
-        private void DelAll()
+        private void DeleteChar()
         {
             if (TextBoxInput.SelectionLength > 0)
             {
@@ -520,9 +519,9 @@ namespace DesktopApp.ViewModels.UserControls
         }
 
         /// <summary>
-        /// Despite its name, this is the CE key. It clears the whole entry.
+        /// This is the CE key. It clears the whole entry.
         /// </summary>
-        private void DelChar()
+        private void ClearAll()
         {
             if (TextBoxInput.SelectionLength > 0)
             {
@@ -619,7 +618,7 @@ namespace DesktopApp.ViewModels.UserControls
 
             if (BitKey)
             {
-                long multiples = Item.MaxValue - Item.MinValue;
+                long allBitsMask = Item.MaxValue - Item.MinValue;
 
                 for (int i = 0; i < 16; i++)
                 {
@@ -640,7 +639,7 @@ namespace DesktopApp.ViewModels.UserControls
                 }
                 else
                 {
-                    IsAllBitKey = ((int)ValueSet & multiples) == multiples;
+                    IsAllBitKey = ((int)ValueSet & allBitsMask) == allBitsMask;
                 }
             }
         }
@@ -759,13 +758,13 @@ namespace DesktopApp.ViewModels.UserControls
                 // '-' in the middle can still be typed from the keyboard.
                 string pattern = @"^-?[0-9]*(?:\.[0-9]*)?$";
 
-                if (Regex.IsMatch(e.Text.ToString(), pattern))
+                if (Regex.IsMatch(e.Text, pattern))
                 {
                     if (TextBoxInput.SelectionLength > 0)
                     {
                         // With a selection, the input is written here directly, and the event is
                         // left unhandled.
-                        TextBoxInput.SelectedText = e.Text.ToString();
+                        TextBoxInput.SelectedText = e.Text;
                     }
                     else
                     {
@@ -801,7 +800,7 @@ namespace DesktopApp.ViewModels.UserControls
             if (e.OriginalSource is System.Windows.Controls.TextBox)
             {
                 string pattern = @"^[0-9a-fA-F]+$";
-                string input = e.Text.ToString();
+                string input = e.Text;
                 if (Regex.IsMatch(input, pattern))
                 {
                     if (TextBoxInput.SelectionLength > 0)
@@ -828,7 +827,7 @@ namespace DesktopApp.ViewModels.UserControls
         private void TextInputTime(System.Windows.Input.TextCompositionEventArgs e)
         {
             string pattern = @"\d+";
-            string input = e.Text.ToString();
+            string input = e.Text;
             if (Regex.IsMatch(input, pattern))
             {
                 if (TextBoxInput.SelectionLength > 0)

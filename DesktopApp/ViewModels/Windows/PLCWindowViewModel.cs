@@ -684,7 +684,7 @@ public partial class PLCWindowViewModel : ObservableObject
         // The file is accepted only when PRS matches, the version equals the running assembly
         // version exactly, and the node count matches. A count mismatch is ignored without any
         // message.
-        PlcConfig? plcConfig = XmlSerializerService.DeserilazeFromXml<PlcConfig>(fileName);
+        PlcConfig? plcConfig = XmlSerializerService.DeserializeFromXml<PlcConfig>(fileName);
         if (plcConfig != null)
         {
             if (plcConfig.PRS == ActiveDevice.DevicePRS)

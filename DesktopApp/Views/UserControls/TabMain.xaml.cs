@@ -127,7 +127,7 @@ namespace DesktopApp.Views.UserControls
                 {
                     if (itemData.ReadWriteProperty == 0 || itemData.ReadWriteProperty==2)
                     {
-                        if (Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
+                        if (Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))
                         {
                             if(itemData.ValueType==7)
                             {

@@ -40,7 +40,7 @@ namespace DesktopApp.Views.UserControls
         /// </summary>
         private void NumericOnly(object sender, TextCompositionEventArgs e)
         {
-            if (!Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
+            if (!Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))
             {
                 e.Handled = true;
             }

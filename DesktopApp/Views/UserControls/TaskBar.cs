@@ -118,7 +118,7 @@ namespace DesktopApp.Views.UserControls {
         private void nbb_devnum_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e) {
             // Each piece of typed text is checked on its own. Digits, '-' or '.' match, e.g.
             // "7" or "-". Anything else is rejected by marking the event handled.
-            if(!Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
+            if(!Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))
                 e.Handled = true;
         }
 

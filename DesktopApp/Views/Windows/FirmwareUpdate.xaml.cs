@@ -41,7 +41,7 @@ public partial class FirmwareUpdate
         if (sender is System.Windows.Controls.TextBox tb)
         {
             // Only digits, '-' and '.' are accepted; any other typed text is rejected.
-            if (Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))
+            if (Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))
             {
                 // Further input is blocked once the text already holds more than three characters.
                 if (tb.Text.Length > 3)

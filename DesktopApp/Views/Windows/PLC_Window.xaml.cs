@@ -58,7 +58,7 @@ namespace DesktopApp.Views.Windows
                 {
                     // Checks only the newly typed text, not the whole resulting string, so several
                     // minus signs or points can still build up across keystrokes.
-                    if (System.Text.RegularExpressions.Regex.IsMatch(e.Text.ToString(), @"^-?[0-9]*(?:\.[0-9]*)?$"))  //只允許輸入數字、負號、小數點
+                    if (System.Text.RegularExpressions.Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))  //只允許輸入數字、負號、小數點
                     {
                         // The length is read before the new character is added, so ValueType 7
                         // allows up to 12 characters and other types up to 9.

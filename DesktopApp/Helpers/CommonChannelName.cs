@@ -6,7 +6,7 @@ using System.Windows.Data;
 namespace DesktopApp.Helpers
     {
     [ValueConversion(typeof(string), typeof(string))]
-    public class CommondChannelName : IValueConverter
+    public class CommonChannelName : IValueConverter
         {
         /// <summary>
         /// 将CH1转为不带CH的公共名
