@@ -76,7 +76,7 @@ namespace DesktopApp.Views.UserControls
                     _deviceManagerService.GetExplanation(itemData);
                     // Only ReadWriteProperty 0 or 2 get bits 1 and 2 set, and OR keeps bits
                     // already pending. The same two values gate typing and combo writes below.
-                    if (itemData.ReadWriteProperty == 0 || itemData.ReadWriteProperty == 2)
+                    if (itemData.ReadWriteProperty == (int)RWType.RW || itemData.ReadWriteProperty == (int)RWType.WOnly)
                     {
                         itemData.RequestToProduct |= 3;
                     }
@@ -104,9 +104,9 @@ namespace DesktopApp.Views.UserControls
         }
         private void cmb_Data_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            if (sender is ComboBox textBox)
+            if (sender is ComboBox comboBox)
             {
-                ItemCommonInfo itemData = (ItemCommonInfo)textBox.DataContext;
+                ItemCommonInfo itemData = (ItemCommonInfo)comboBox.DataContext;
                 if (itemData != null)
                 {
                     _deviceManagerService.GetExplanation(itemData);
@@ -125,7 +125,7 @@ namespace DesktopApp.Views.UserControls
                 ItemCommonInfo itemData = (ItemCommonInfo)textBox.DataContext;
                 if (itemData != null)
                 {
-                    if (itemData.ReadWriteProperty == 0 || itemData.ReadWriteProperty==2)
+                    if (itemData.ReadWriteProperty == (int)RWType.RW || itemData.ReadWriteProperty == (int)RWType.WOnly)
                     {
                         if (Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))
                         {
@@ -177,7 +177,7 @@ namespace DesktopApp.Views.UserControls
                         {
                             _deviceManagerService.SetTextBox(textBox);
                             itemData.DisplayValue = textBox.Text;
-                            itemData.RequestToProduct |= 1;
+                            itemData.RequestToProduct |= (int)RequestToProductFlag.WriteSegment;
                         }
                     }
                 }
@@ -185,17 +185,15 @@ namespace DesktopApp.Views.UserControls
         }
         private async void cmb_Data_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (sender is ComboBox textBox)
+            if (sender is ComboBox comboBox)
             {
-                if (textBox.Visibility == Visibility.Collapsed)
+                if (comboBox.Visibility == Visibility.Collapsed)
                     return;
                 if (e.RoutedEvent.Name.Equals("SelectionChanged"))
                 {
-                    var parent = textBox.DataContext;
-
-                    if (parent is ItemCommonInfo item)
+                    if (comboBox.DataContext is ItemCommonInfo item)
                     {
-                        if (item.ReadWriteProperty == 0 || item.ReadWriteProperty == 2)
+                        if (item.ReadWriteProperty == (int)RWType.RW || item.ReadWriteProperty == (int)RWType.WOnly)
                         {
                             Int32 value = (Int32)item.Value;
                             int index = -1;
@@ -210,7 +208,7 @@ namespace DesktopApp.Views.UserControls
                                     await Task.Run(() =>
                                     {
                                         Console.WriteLine(item.Name + ":" + item.DisplayValue);
-                                        item.RequestToProduct |= 1;
+                                        item.RequestToProduct |= (int)RequestToProductFlag.WriteSegment;
                                     });
                                 }
                             }

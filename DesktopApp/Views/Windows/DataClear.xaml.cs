@@ -36,9 +36,9 @@ public partial class DataClear
     {
         if (DataContext is DataClearViewModel VM)
         {
-            if (e.Source is Wpf.Ui.Controls.Button VI)
+            if (e.Source is Wpf.Ui.Controls.Button button)
             {
-                if (VI.DataContext is ClearDetail clearDetail)
+                if (button.DataContext is ClearDetail clearDetail)
                 {
                     Debug.WriteLine(VM.DevFlag.Content);
                     // Only the digits of the selected label are parsed, so "Unit 12" gives 12;

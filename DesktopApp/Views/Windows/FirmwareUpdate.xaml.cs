@@ -69,11 +69,11 @@ public partial class FirmwareUpdate
     {
         if (sender is Wpf.Ui.Controls.PasswordBox txt)
         {
-            int count = 0;
+            int prs = 0;
             // The confirm button is enabled only when the typed number equals the active device's
             // firmware check value; empty or non-numeric input disables it.
-            if (int.TryParse(txt.Password, out count))
-                fw_dialog.IsPrimaryButtonEnabled = (count == ViewModel.ActiveDevice.Firmware.PrsCheck);
+            if (int.TryParse(txt.Password, out prs))
+                fw_dialog.IsPrimaryButtonEnabled = (prs == ViewModel.ActiveDevice.Firmware.PrsCheck);
             else
                 fw_dialog.IsPrimaryButtonEnabled = false;
         }

@@ -66,14 +66,14 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
 
             // 處理通知顯示值-----------------------------------------
             void HandleBitStatus() {
-                foreach (var _itemFalg in _ItemFlags) {
+                foreach (var _itemFlag in _ItemFlags) {
                     // Each change to Value recomputes every bit's Status from its BitNo. For
                     // example, BitNo 3 tests mask 8.
-                    _itemFalg.Item.PropertyChanged += (s, t) => {
+                    _itemFlag.Item.PropertyChanged += (s, t) => {
                         if (t.PropertyName == "Value") {
-                            foreach (var item in _itemFalg.BitDetails) {
+                            foreach (var item in _itemFlag.BitDetails) {
                                 int vint = 1 << item.BitNo;
-                                item.Status = ((vint & _itemFalg.Item.Value) == vint);
+                                item.Status = ((vint & _itemFlag.Item.Value) == vint);
                             }
                         }
                     };
@@ -103,12 +103,12 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
                                     // The write is skipped when the new value's text equals
                                     // DisplayValue. It is also skipped unless ValueType is 2 and
                                     // ReadWriteProperty is 0, 2, 3 or 5.
-                                    if (!displayValue.Equals(tempreadData.ToString()) && (_itemFlag.Item.ValueType == 2)) {
-                                        if (_itemFlag.Item.ReadWriteProperty is 0 or 2 or 3 or 5) {
+                                    if (!displayValue.Equals(tempreadData.ToString()) && (_itemFlag.Item.ValueType == (int)ItemType.BitEnumerate)) {
+                                        if (_itemFlag.Item.ReadWriteProperty is (int)RWType.RW or (int)RWType.WOnly or (int)RWType.RWParaErase or (int)RWType.TrendReport) {
                                             _itemFlag.Item.DisplayValue = tempreadData.ToString();
                                             // Setting bit 0 of RequestToProduct requests the
                                             // write.
-                                            await Task.Run(() => _itemFlag.Item.RequestToProduct |= 1); //寫入
+                                            await Task.Run(() => _itemFlag.Item.RequestToProduct |= (ushort)RequestToProductFlag.WriteSegment); //寫入
                                             Console.WriteLine("Write Bit:" + bitDetail.Content);
                                         }
                                     }
@@ -131,13 +131,13 @@ namespace DesktopApp.Views.UserControls.MonitorControls {
                     // Bits are labelled from B15 downward. The first ItemList entry is B15, the
                     // second B14. BitDetails needs at least as many entries as ItemList.
                     ushort bitCount = 15;
-                    ushort config_no = 0;
+                    ushort index = 0;
                     foreach (var item in bitFlag.Item.ItemList) {
                         int vint = 1 << bitCount;
-                        bitFlag.BitDetails[config_no].BitNo = bitCount;
-                        bitFlag.BitDetails[config_no].Detail = item.ToString();
-                        bitFlag.BitDetails[config_no].Status = ((vint & bitFlag.Item.Value) == vint);
-                        bitFlag.BitDetails[config_no++].Content = $"B{bitCount--}";
+                        bitFlag.BitDetails[index].BitNo = bitCount;
+                        bitFlag.BitDetails[index].Detail = item.ToString();
+                        bitFlag.BitDetails[index].Status = ((vint & bitFlag.Item.Value) == vint);
+                        bitFlag.BitDetails[index++].Content = $"B{bitCount--}";
                     }
                 }
             }

@@ -29,11 +29,11 @@ namespace DesktopApp.Views.UserControls.MonitorControls
             DevItemFlags = [];
             foreach (var _devFlag in devFlags)
             {
-                ushort _devNo = 0;
+                ushort devNo = 0;
                 // Only the digits of Content are kept, so "Dev 3" gives 3. If there are no digits
                 // or the number is above 65535, TryParse fails and device 0 is used.
-                ushort.TryParse(string.Concat(_devFlag.Content.Where(char.IsNumber)), out _devNo);
-                DevItemFlags.Add(GetInitDevMonitor(_devNo));
+                ushort.TryParse(string.Concat(_devFlag.Content.Where(char.IsNumber)), out devNo);
+                DevItemFlags.Add(GetInitDevMonitor(devNo));
             }
             // DevNo starts at 0, which raises no change, so device 0's bits are set up here.
             GetBitDetails(DevNo);
@@ -67,19 +67,19 @@ namespace DesktopApp.Views.UserControls.MonitorControls
 
             void HandleBitStatus()
             {
-                foreach (var _itemFalg in _ItemFlags)
+                foreach (var _itemFlag in _ItemFlags)
                 {
-                    _itemFalg.Item.PropertyChanged
+                    _itemFlag.Item.PropertyChanged
                         += (s, e) =>
                         {
                             if (e.PropertyName == nameof(ItemCommonInfo.Value))
                             {
-                                foreach (var bitDetail in _itemFalg.BitDetails)
+                                foreach (var bitDetail in _itemFlag.BitDetails)
                                 {
                                     // Example: BitNo 3 gives mask 8. Value 10 (binary 1010) has
                                     // bit 3 set, so Status becomes true.
                                     int binaryValue = 1 << bitDetail.BitNo;
-                                    bitDetail.Status = (binaryValue & _itemFalg.Item.Value) == binaryValue;
+                                    bitDetail.Status = (binaryValue & _itemFlag.Item.Value) == binaryValue;
                                 }
                             }
                         };

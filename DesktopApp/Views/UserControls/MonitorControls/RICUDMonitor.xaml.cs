@@ -31,8 +31,7 @@ namespace DesktopApp.Views.UserControls.MonitorControls
         {
             if(sender is TextBox textBox)
             {
-                var itemFlag = textBox.DataContext as ItemFlag;
-                if (itemFlag is ItemFlag _itemFlag)
+                if (textBox.DataContext is ItemFlag _itemFlag)
                 {
                     if (_itemFlag.Item.ReadWriteProperty == (short)RWType.RW || _itemFlag.Item.ReadWriteProperty == (short)RWType.WOnly
                         || _itemFlag.Item.ReadWriteProperty == (short)RWType.RWParaErase

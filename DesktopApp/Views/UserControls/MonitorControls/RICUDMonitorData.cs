@@ -27,9 +27,9 @@ namespace DesktopApp.Views.UserControls.MonitorControls
             DevItemFlags = [];
             foreach (var _devFlag in devFlags)
             {
-                ushort _devNo = 0;
-                ushort.TryParse(string.Concat(_devFlag.Content.Where(char.IsNumber)), out _devNo);
-                DevItemFlags.Add(GetInitDevMonitor(_devNo));
+                ushort devNo = 0;
+                ushort.TryParse(string.Concat(_devFlag.Content.Where(char.IsNumber)), out devNo);
+                DevItemFlags.Add(GetInitDevMonitor(devNo));
             }
             // DevNo starts at 0, which raises no change, so device 0's bits are set up here.
             GetBitDetails(DevNo);
@@ -80,17 +80,17 @@ namespace DesktopApp.Views.UserControls.MonitorControls
             }
             void HandleBitStatus()
             {
-                foreach (var _itemFalg in _ItemFlags)
+                foreach (var _itemFlag in _ItemFlags)
                 {
-                    _itemFalg.Item.PropertyChanged
+                    _itemFlag.Item.PropertyChanged
                         += (s, e) =>
                         {
                             if (e.PropertyName == nameof(ItemCommonInfo.Value))
                             {
-                                foreach (var bitDetail in _itemFalg.BitDetails)
+                                foreach (var bitDetail in _itemFlag.BitDetails)
                                 {
                                     int binaryValue = 1 << bitDetail.BitNo;
-                                    bitDetail.Status = (binaryValue & _itemFalg.Item.Value) == binaryValue;
+                                    bitDetail.Status = (binaryValue & _itemFlag.Item.Value) == binaryValue;
                                 }
                             }
                         };
@@ -110,18 +110,18 @@ namespace DesktopApp.Views.UserControls.MonitorControls
                                   {
                                       if (e.PropertyName == nameof(BitDetail.Status))
                                       {
-                                          // The mask is a ushort. ~valueFormate becomes a negative
+                                          // The mask is a ushort. ~bitMask becomes a negative
                                           // int that sign-extends to long, so only this bit is
                                           // cleared. Example: Value 7 with bit 2 off gives 3.
                                           long bitValue = _itemFlag.Item.Value;
-                                          ushort valueFormate = (ushort)(1 << bitDetail.BitNo);
+                                          ushort bitMask = (ushort)(1 << bitDetail.BitNo);
                                           if (bitDetail.Status)
                                           {
-                                              bitValue |= valueFormate;
+                                              bitValue |= bitMask;
                                           }
                                           else
                                           {
-                                              bitValue &= ~valueFormate;
+                                              bitValue &= ~bitMask;
                                           }
 
                                           var oldValue = _itemFlag.Item.DisplayValue;

@@ -54,14 +54,14 @@ namespace DesktopApp.Views.Windows
                 ItemCommonInfo item = (ItemCommonInfo)txt.DataContext;
                 if (item == null)
                     return;
-                if (item.ReadWriteProperty == 0 || item.ReadWriteProperty == 2)
+                if (item.ReadWriteProperty == (int)RWType.RW || item.ReadWriteProperty == (int)RWType.WOnly)
                 {
                     // Checks only the newly typed text, not the whole resulting string, so several
                     // minus signs or points can still build up across keystrokes.
                     if (System.Text.RegularExpressions.Regex.IsMatch(e.Text, @"^-?[0-9]*(?:\.[0-9]*)?$"))  //只允許輸入數字、負號、小數點
                     {
                         // The length is read before the new character is added, so ValueType 7
-                        // allows up to 12 characters and other types up to 9.
+                        // allows up to 11 characters and other types up to 8.
                         if(item.ValueType == 7)
                         {
                             if(txt.Text.Length > 10)
@@ -96,7 +96,7 @@ namespace DesktopApp.Views.Windows
                 ItemCommonInfo item = (ItemCommonInfo)txt.DataContext;
                 if (item != null)
                 {
-                    if (item.ReadWriteProperty == 0 || item.ReadWriteProperty == 2)
+                    if (item.ReadWriteProperty == (int)RWType.RW || item.ReadWriteProperty == (int)RWType.WOnly)
                     {
                         // OR-ing keeps any bits already set on the request flags rather than
                         // replacing them.
@@ -154,8 +154,7 @@ namespace DesktopApp.Views.Windows
         {
             if (this.DataContext is PLCWindowViewModel vm)
             {
-                RoutedEventArgs temp_eArgs = e;
-                if (temp_eArgs.Source is Wpf.Ui.Controls.Button)
+                if (e.Source is Wpf.Ui.Controls.Button)
                 {
                     // A read or write screen is already showing, so a second request is ignored.
                     if(vm.ActiveDevice.IsShowRWScreen == true)
@@ -178,8 +177,7 @@ namespace DesktopApp.Views.Windows
         {
             if (this.DataContext is PLCWindowViewModel vm)
             {
-                var temp_eArgs = e;
-                if (temp_eArgs.Source is Wpf.Ui.Controls.Button button)
+                if (e.Source is Wpf.Ui.Controls.Button button)
                 {
                     // The button is recognised by its localized caption, so this only works while
                     // Content still equals Resources.SIF_27.

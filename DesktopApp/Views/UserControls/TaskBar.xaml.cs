@@ -11,7 +11,7 @@ namespace DesktopApp.Views.UserControls {
     /// <summary>
     /// TaskBar
     /// </summary>
-    public partial class TaskBar : System.Windows.Controls.UserControl, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector {
+    public partial class TaskBar : System.Windows.Controls.UserControl {
         private readonly IDeviceManagerService _deviceManagerService;
         private bool _isInitialized = false;
         public DataViewModel? ViewModel => (DataViewModel?)base.DataContext;
@@ -28,7 +28,7 @@ namespace DesktopApp.Views.UserControls {
         }
 
         /// <summary>
-        /// Shared by the "Read all" button and each per-flag button in the template. The button's
+        /// Shared by the "Write all" button and each per-flag button in the template. The button's
         /// x:Name decides which path runs.
         /// </summary>
         private async void btn_write_Click(object sender, RoutedEventArgs e) {
@@ -48,7 +48,7 @@ namespace DesktopApp.Views.UserControls {
                     }
                 } else if(btn_write.Name.Equals("btn_write_one")) {
                     // A per-flag button's DataContext is its DevFlag from the template. An
-                    // unchecked flag gives an empty list, so nothing is read.
+                    // unchecked flag gives an empty list, so nothing is written.
                     if(btn_write.DataContext is DevFlag devFlag) {
                         if(devFlag.IsChecked) {
                             devFlag.IsRequestRW = true;
