@@ -44,7 +44,7 @@ namespace DesktopApp.FirmwareUpdates
 			// The maximum is one step per hex record from HexStartAddr on, plus 110 for the fixed
 			// +10 steps in WriteStart: 10 for the port, 30 for the three pre-boot steps or the
 			// rewrite shortcut, and 70 for the remaining seven steps.
-			Device.ProgressBarMax = Device.Firmware.Hex.HexData.Count - (int)Device.Firmware.HexStartAddr + 110;
+			Device.ProgressBarMax = Device.Firmware.Hex.HexData.Count - Device.Firmware.HexStartAddr + 110;
 			#endregion
 		}
 
@@ -303,7 +303,6 @@ namespace DesktopApp.FirmwareUpdates
 			//使用レジスタ指定
 			string useReg = string.Format("{0:x2}", 2);	//0010
 
-			string res = string.Empty;
 			try
 			{
 				// Only an exception counts as a failure here; the reply is not checked, because
@@ -367,7 +366,7 @@ namespace DesktopApp.FirmwareUpdates
 
 			foreach (var item in Device.Firmware.RequestSetAddrs)
 			{
-				string addr = string.Empty;
+				string resDt = string.Empty;
 				string writeData = TalvilioDBase.Helpers.API.ConvShortToHex(item.Item2);
 				// The first four characters of each entry give the register address, and Item2 is
 				// the value written to it.
@@ -383,7 +382,7 @@ namespace DesktopApp.FirmwareUpdates
 				try
 				{
 					writeData = writeData.ToUpper();
-					addr = Device.ComCheck.WriteDT(eqAddr, subCode, writeData, wordLen, useReg, 1, 100);
+					resDt = Device.ComCheck.WriteDT(eqAddr, subCode, writeData, wordLen, useReg, 1, 100);
 				}
 				catch (Exception e)
 				{
@@ -392,7 +391,7 @@ namespace DesktopApp.FirmwareUpdates
 
 				// Exceptions are caught and the step is judged by ComErrMk on the reply, which
 				// stays empty after a throw.
-				if (Device.ComCheck.ComErrMk(instrument, addr) != TalvilioDBase.Ecst.ComNoError)
+				if (Device.ComCheck.ComErrMk(instrument, resDt) != TalvilioDBase.Ecst.ComNoError)
 				{
 					return FWCommon.Err.No_Response;
 				}
@@ -456,7 +455,7 @@ namespace DesktopApp.FirmwareUpdates
 		/// <returns>エラーコード</returns>
 		FWCommon.Err Flash_Write()
 		{
-			string addr = string.Empty;
+			string writeData = string.Empty;
 			string readData;
 			string hexData;
 			bool afterOffsetFlag = false;
@@ -469,7 +468,6 @@ namespace DesktopApp.FirmwareUpdates
 			int adjOffset;
 
 			string toNumber = string.Empty;
-			string b_toNumber = string.Empty;
 			string res = string.Empty;
 			string eqAddr = Device.ComCheck.GetEqAddr(Device.Firmware.Instrument);
 			string subCode = Device.ComCheck.Protocol.SubCode;//通信プロトコル決定
@@ -482,7 +480,7 @@ namespace DesktopApp.FirmwareUpdates
 				// does not skip or repeat records.
 				for (idx = Device.Firmware.HexStartAddr; idx < Device.Firmware.Hex.HexData.Count;)
 				{
-					addr = string.Empty;
+					writeData = string.Empty;
 					for (i = 0; i < 8; i++)
 					{
 						//アドレスは上位1byte
@@ -502,13 +500,13 @@ namespace DesktopApp.FirmwareUpdates
 							CheckSum += Convert.ToInt32(hexData, 16);
 
 							// Within each record, every 4 bytes are emitted in reverse order:
-							// bytes are prepended to readData and the group is flushed into addr
+							// bytes are prepended to readData and the group is flushed into writeData
 							// at j = 8, 16, 24 and after the loop. Bytes 11 22 33 44 become
 							// "44332211".
 							if (j % 8 == 0)
 							{
 								//リバースにするため
-								addr += readData;
+								writeData += readData;
 								readData = hexData;
 							}
 							else
@@ -516,7 +514,7 @@ namespace DesktopApp.FirmwareUpdates
 								readData = readData.Insert(0, hexData);
 							}
 						}
-						addr += readData;
+						writeData += readData;
 						startIdx_next++;
 						if (idx + i + 1 >= Device.Firmware.Hex.HexData.Count)
 						{
@@ -553,13 +551,13 @@ namespace DesktopApp.FirmwareUpdates
 					}
 					toNumber = adjOffset.ToString("X4");
 
-					res = Device.ComCheck.SKCom.RWcomm(eqAddr, subCode, writeCode, toNumber, addr, 1);
+					res = Device.ComCheck.SKCom.RWcomm(eqAddr, subCode, writeCode, toNumber, writeData, 1);
 					if (res == null)
 					{
 						return FWCommon.Err.No_Response;
 					}
 
-					if (Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res) > 0)
+					if (Device.ComCheck.ComErrMk(Device.Firmware.Instrument, res) > TalvilioDBase.Ecst.ComNoError)
 					{
 						return FWCommon.Err.Reset_Disable;
 					}

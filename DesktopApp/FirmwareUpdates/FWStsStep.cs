@@ -1,7 +1,7 @@
 namespace DesktopApp.FirmwareUpdates
 {
     /// <summary>
-    /// Firmware.WriteStep: 0 idle, WRITE_STEP while a write runs (the view model tests for 1).
+    /// Firmware.WriteStep: 0 idle, WRITE_STEP while a write runs.
     /// </summary>
     public enum FWStsStep
     {

@@ -18,8 +18,7 @@ public partial class CommErrorViewModel:ObservableObject
     {
         get
         {
-            var ssett = $"{Properties.Resources.CommError_00}：{ActiveDevice.Name}";
-            return ssett;
+            return $"{Properties.Resources.CommError_00}：{ActiveDevice.Name}";
         }
     }
 }

@@ -50,20 +50,20 @@ public partial class DataClearViewModel:ObservableObject
 	        return System.Windows.Application.Current.Dispatcher.Invoke(async () =>
 	        {
 		        Console.WriteLine("Start task: DataClear");
-                var thisSend = sender as ClearDetail;
-		        if(thisSend != null)
+                var clearDetail = sender as ClearDetail;
+		        if(clearDetail != null)
 		        {
-			        var uiMessageBoxText = Resources.Software_Title;
-					var ret = System.Windows.MessageBox.Show(thisSend.ClearNote, uiMessageBoxText, 
+			        var caption = Resources.Software_Title;
+					var ret = System.Windows.MessageBox.Show(clearDetail.ClearNote, caption, 
 				        MessageBoxButton.YesNo, MessageBoxImage.Warning);
 			        if (ret == MessageBoxResult.Yes)
 			        {
-				        var Devf = ActiveDevice.DevFlags[thisSend.Instrument];
-				        var clearItems = thisSend.ClearItemsInfo;
-				        var noTarget = thisSend.Instrument;
+				        var Devf = ActiveDevice.DevFlags[clearDetail.Instrument];
+				        var clearItems = clearDetail.ClearItemsInfo;
+				        var noTarget = clearDetail.Instrument;
 				        // Any value above zero counts as failure. It starts at 1, so if nothing is
 				        // written the failure message is shown.
-				        var retWritting = (Ecst)1;
+				        var retWriting = Ecst.NG;
 				        foreach (var clearItemInfo in clearItems)
 				        {
 					        try
@@ -77,21 +77,21 @@ public partial class DataClearViewModel:ObservableObject
 						        {
 							        // Only items with ReadWriteProperty 3 or 5 are written. Others
 							        // are skipped without a message.
-							        if ((thisInfo.ReadWriteProperty == 3) ||
-							            (thisInfo.ReadWriteProperty == 5))
+							        if ((thisInfo.ReadWriteProperty == (int)RWType.RWParaErase) ||
+							            (thisInfo.ReadWriteProperty == (int)RWType.TrendReport))
 							        {
 								        System.Console.WriteLine($"Write for{thisInfo.Address}:{clearItemInfo.Item2}");
-							        var address = clearItemInfo.Item2;
+							        var clearValue = clearItemInfo.Item2;
 							        // Left-pads the hex text to four characters, so "FF" becomes
 							        // "00FF". Longer text keeps only its last four characters.
 							        var wstrs = API.Right("0000" +
-							             API.ConvLongToHex(address), 4);
-							        retWritting = ActiveDevice.ComCheck.OneItemWrite(
+							             API.ConvLongToHex(clearValue), 4);
+							        retWriting = ActiveDevice.ComCheck.OneItemWrite(
 									        thisInfo, 1, wstrs, false, clearItemInfo.Item3);
 
 							        // The first failing write stops the remaining writes, and its
 							        // result decides the message.
-							        if (retWritting > 0)
+							        if (retWriting > Ecst.ComNoError)
 							        {
 								        break;
 							        }
@@ -101,30 +101,30 @@ public partial class DataClearViewModel:ObservableObject
 					        catch (Exception ex)
 					        {
 						        System.Console.WriteLine(ex.Message);
-						        retWritting = Ecst.NG;
+						        retWriting = Ecst.NG;
 						        break;
 					        }
 				        }
 
 				        // The re-read runs even after a failed write, and the dialog closes once
 				        // it finishes.
-				        await ActiveDevice.ReadNormalItems(thisSend.UpdateItems, noTarget).ContinueWith(s =>
+				        await ActiveDevice.ReadNormalItems(clearDetail.UpdateItems, noTarget).ContinueWith(s =>
 				        {
 					        ActiveDevice.CloseRWDialog();
 				        });
 
-				        ActiveDevice.ComCheck.BlockUpdateItems = thisSend.UpdateItems;
+				        ActiveDevice.ComCheck.BlockUpdateItems = clearDetail.UpdateItems;
 				        Devf.IsRequestUpdate = true;
 						var title = Resources.Software_Title;
-				        if (retWritting > 0)
+				        if (retWriting > Ecst.ComNoError)
 				        {
 					        System.Windows.MessageBox.Show(string.Format(Resources.DataClear_Msg_01,
-						        thisSend.ClearContent), title, MessageBoxButton.OK, MessageBoxImage.Error);
+						        clearDetail.ClearContent), title, MessageBoxButton.OK, MessageBoxImage.Error);
 				        }
 				        else
 				        {
 					        System.Windows.MessageBox.Show(string.Format(Resources.DataClear_Msg_00,
-						        thisSend.ClearContent), title, MessageBoxButton.OK, MessageBoxImage.Information);
+						        clearDetail.ClearContent), title, MessageBoxButton.OK, MessageBoxImage.Information);
 				        }
 			        }
 		        }

@@ -8,6 +8,7 @@ using DesktopApp.ViewModels.Pages;
 using DesktopApp.Views.Pages;
 using DesktopApp.Views.Windows;
 using Microsoft.Extensions.DependencyInjection;
+using TalvilioComm;
 using TalvilioDBase;
 using Wpf.Ui;
 using Wpf.Ui.Abstractions;
@@ -212,7 +213,7 @@ public partial class FirmwareUpdateViewModel : ObservableObject
                 short bRet = await Task.Run(() => ActiveDevice.ComCheck.ConnectChk(neqNo));
                 // Only code 2 leads to reading the version; codes 1 and 3 get specific messages,
                 // and other codes show none.
-                if (bRet == 2)
+                if (bRet == (short)ComCheck.ResultCode.RESULT_CODE_NORMAL)
                 {
                     await Task.Run(() => CheckVersion(ActiveDevice.Firmware));
                 }
@@ -235,10 +236,10 @@ public partial class FirmwareUpdateViewModel : ObservableObject
                         {
                             switch (bRet)
                             {
-                                case 1:
+                                case (short)ComCheck.ResultCode.RESULT_CODE_ERROR_RECIVE:
                                     ActiveDevice.ShowErrorMsg(true, true, true, false, [devFlag.Content]);
                                     break;
-                                case 3:
+                                case (short)ComCheck.ResultCode.RESULT_CODE_ERROR_SEND:
                                     ActiveDevice.ShowErrorMsg(true, true, false, false, null);
                                     break;
                             }
@@ -270,7 +271,7 @@ public partial class FirmwareUpdateViewModel : ObservableObject
             {
                 // WriteStep 1 marks a write in progress; this blocks a second start, and Closing
                 // uses the same value to keep the window open.
-                if (ActiveDevice.Firmware.WriteStep != 1)
+                if (ActiveDevice.Firmware.WriteStep != (ushort)FWStsStep.WRITE_STEP)
                 {
                     // The write is posted to the UI thread with BeginInvoke, so the returned task
                     // finishes before the write does.
@@ -376,7 +377,7 @@ public partial class FirmwareUpdateViewModel : ObservableObject
     [RelayCommand]
     private void Closing(System.ComponentModel.CancelEventArgs e)
     {
-        if (ActiveDevice.Firmware.WriteStep == 1)
+        if (ActiveDevice.Firmware.WriteStep == (ushort)FWStsStep.WRITE_STEP)
         {
             e.Cancel = true;
         }

@@ -25,20 +25,19 @@ namespace DesktopApp.ViewModels.Windows
         private bool _isCopy;
         #endregion
         #region Procedure
-        public void InstrumentCopy(Device device, DevFlag Source, DevFlag Target)
+        public void InstrumentCopy(Device device, DevFlag source, DevFlag target)
         {
             ushort noSource = 0;
             // Instrument numbers come from the digits in each flag's Content, so "CH 12" gives 12.
             // With no digits, or a value too large for ushort, the number stays 0.
-            ushort.TryParse(string.Concat(Source.Content.Where(char.IsNumber)), out noSource);
+            ushort.TryParse(string.Concat(source.Content.Where(char.IsNumber)), out noSource);
             ushort noTarget = 0;
-            ushort.TryParse(string.Concat(Target.Content.Where(char.IsNumber)), out noTarget);
+            ushort.TryParse(string.Concat(target.Content.Where(char.IsNumber)), out noTarget);
 
             foreach (var item in device.ComCheck.BlockRWItems)
             {
                 string highAddress = item.Item1.Substring(0, 4);
                 int intAddress = Convert.ToInt32(highAddress, 16);
-                string HEXstring = highAddress.ToUpper();
                 for (ushort i = 0; i < item.Item2; i++)
                 {
                     int newAddress = intAddress + i;
@@ -52,41 +51,41 @@ namespace DesktopApp.ViewModels.Windows
                         // skips only this address and the loop goes on.
                         var fromItemCommonInfo = device.ComCheck.CommonInfos.Single(x => (x.Instrument == noSource) && (x.Address == getAddress));
 
-                        var ToItemCommonInfo = device.ComCheck.CommonInfos.Single(x => (x.Instrument == noTarget) && (x.Address == getAddress));
-                        if ((fromItemCommonInfo != null) && (ToItemCommonInfo != null))
+                        var toItemCommonInfo = device.ComCheck.CommonInfos.Single(x => (x.Instrument == noTarget) && (x.Address == getAddress));
+                        if ((fromItemCommonInfo != null) && (toItemCommonInfo != null))
                         {
                             // A value is copied only when both source and target have
                             // ReadWriteProperty 0 or 2.
-                            if ((fromItemCommonInfo.ReadWriteProperty == 0) || (fromItemCommonInfo.ReadWriteProperty == 2))
+                            if ((fromItemCommonInfo.ReadWriteProperty == (int)RWType.RW) || (fromItemCommonInfo.ReadWriteProperty == (int)RWType.WOnly))
                             {
-                                if ((ToItemCommonInfo.ReadWriteProperty == 0) || (ToItemCommonInfo.ReadWriteProperty == 2))
+                                if ((toItemCommonInfo.ReadWriteProperty == (int)RWType.RW) || (toItemCommonInfo.ReadWriteProperty == (int)RWType.WOnly))
                                 {
                                     // The flags are set only when a value really changes. A copy
                                     // of equal values then leaves IsCopyData untouched.
-                                    if (ToItemCommonInfo.Value != fromItemCommonInfo.Value)
+                                    if (toItemCommonInfo.Value != fromItemCommonInfo.Value)
                                     {
-                                        Console.WriteLine($"Copy from Instrument {fromItemCommonInfo.Instrument} to {ToItemCommonInfo.Instrument} value:{fromItemCommonInfo.Value}");
-                                        ToItemCommonInfo.Value = fromItemCommonInfo.Value;
-                                        Target.IsCopyData = true;
-                                        Target.IsFileData = false;
-                                        Target.IsModelChange = false;
+                                        Console.WriteLine($"Copy from Instrument {fromItemCommonInfo.Instrument} to {toItemCommonInfo.Instrument} value:{fromItemCommonInfo.Value}");
+                                        toItemCommonInfo.Value = fromItemCommonInfo.Value;
+                                        target.IsCopyData = true;
+                                        target.IsFileData = false;
+                                        target.IsModelChange = false;
                                     }
                                 }
                             }
                         }
                     }
-                    catch (Exception fw)
+                    catch (Exception ex)
                     {
-                        Console.WriteLine(fw.Message);
+                        Console.WriteLine(ex.Message);
                     }
                 }
             }
-            if (Target.IsCopyData)
+            if (target.IsCopyData)
             {
                 // The whole read/write block list is queued for update, not only the addresses
                 // that changed.
                 device.ComCheck.BlockUpdateItems = device.ComCheck.BlockRWItems;
-                Target.IsRequestUpdate = true;
+                target.IsRequestUpdate = true;
             }
         }
         #endregion

@@ -30,12 +30,12 @@ public partial class ModelChangeViewModel : ObservableObject
 
     private void GetDevModel(DevFlag devFlag)
     {
-        ushort addr = 0;
+        ushort instrument = 0;
         // Digits anywhere in Content are joined, so "CH12" gives 12. On no digits or a value over
-        // 65535, TryParse leaves addr at 0 and the first model is shown.
-        _ = ushort.TryParse(new string(devFlag.Content.Where(char.IsNumber).ToArray()), out addr);
+        // 65535, TryParse leaves instrument at 0 and the first model is shown.
+        _ = ushort.TryParse(new string(devFlag.Content.Where(char.IsNumber).ToArray()), out instrument);
 
-        DevModel = ActiveDevice!.DevModels[addr];
+        DevModel = ActiveDevice!.DevModels[instrument];
     }
 
     [RelayCommand]

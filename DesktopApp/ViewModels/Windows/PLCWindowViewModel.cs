@@ -86,19 +86,19 @@ public partial class PLCWindowViewModel : ObservableObject
     /// ///////////////////////////////////////////////////////////////////////
     /// Task Function
     /// ///////////////////////////////////////////////////////////////////////
-    private Task MakePlcTreeNode(PLCModel pLCModel)
+    private Task MakePlcTreeNode(PLCModel plcModel)
     {
         // Runs on the thread pool and is not awaited by callers. Handlers are attached only after
         // both builds finish, so the Value assignments made during the build do not reach the
         // handlers, and only while the node is still the selected one, once.
         return Task.Run(() =>
         {
-            MakePlcItems(pLCModel);
-            MakeSifItems(pLCModel);
-            if (pLCModel == PlcTreeNode)
+            MakePlcItems(plcModel);
+            MakeSifItems(plcModel);
+            if (plcModel == PlcTreeNode)
             {
-                DelHandler(pLCModel);
-                AddHandler(pLCModel);
+                DelHandler(plcModel);
+                AddHandler(plcModel);
             }
         });
     }
@@ -106,29 +106,29 @@ public partial class PLCWindowViewModel : ObservableObject
     /// ///////////////////////////////////////////////////////////////////////
     /// Utility 
     /// ///////////////////////////////////////////////////////////////////////
-    private void DelHandler(PLCModel pLCModel)
+    private void DelHandler(PLCModel plcModel)
     {
-        pLCModel.PropertyChanged -= PlcTreeNode_Instrument_PropertyChanged;
-        if (pLCModel.ItemRegAddrStart != null)
-            pLCModel.ItemRegAddrStart.PropertyChanged -= PlcTreeNode_AddrStart_PropertyChanged;
-        if (pLCModel.ItemRevWaitFromPLC != null)
-            pLCModel.ItemRevWaitFromPLC.PropertyChanged -= PlcTreeNode_RevWait_PropertyChanged;
-        if (pLCModel.ItemSendWaitToPLC != null)
-            pLCModel.ItemSendWaitToPLC.PropertyChanged -= PlcTreeNode_SendWait_PropertyChanged;
-        if (pLCModel.ItemModelNumber != null)
-            pLCModel.ItemModelNumber.PropertyChanged -= PlcTreeNode_ModuleNo_PropertyChanged;
+        plcModel.PropertyChanged -= PlcTreeNode_Instrument_PropertyChanged;
+        if (plcModel.ItemRegAddrStart != null)
+            plcModel.ItemRegAddrStart.PropertyChanged -= PlcTreeNode_AddrStart_PropertyChanged;
+        if (plcModel.ItemRevWaitFromPLC != null)
+            plcModel.ItemRevWaitFromPLC.PropertyChanged -= PlcTreeNode_RevWait_PropertyChanged;
+        if (plcModel.ItemSendWaitToPLC != null)
+            plcModel.ItemSendWaitToPLC.PropertyChanged -= PlcTreeNode_SendWait_PropertyChanged;
+        if (plcModel.ItemModelNumber != null)
+            plcModel.ItemModelNumber.PropertyChanged -= PlcTreeNode_ModuleNo_PropertyChanged;
     }
-    private void AddHandler(PLCModel pLCModel)
+    private void AddHandler(PLCModel plcModel)
     {
-        pLCModel.PropertyChanged += PlcTreeNode_Instrument_PropertyChanged;
-        if (pLCModel.ItemRegAddrStart != null)
-            pLCModel.ItemRegAddrStart.PropertyChanged += PlcTreeNode_AddrStart_PropertyChanged;
-        if (pLCModel.ItemRevWaitFromPLC != null)
-            pLCModel.ItemRevWaitFromPLC.PropertyChanged += PlcTreeNode_RevWait_PropertyChanged;
-        if (pLCModel.ItemSendWaitToPLC != null)
-            pLCModel.ItemSendWaitToPLC.PropertyChanged += PlcTreeNode_SendWait_PropertyChanged;
-        if (pLCModel.ItemModelNumber != null)
-            pLCModel.ItemModelNumber.PropertyChanged += PlcTreeNode_ModuleNo_PropertyChanged;
+        plcModel.PropertyChanged += PlcTreeNode_Instrument_PropertyChanged;
+        if (plcModel.ItemRegAddrStart != null)
+            plcModel.ItemRegAddrStart.PropertyChanged += PlcTreeNode_AddrStart_PropertyChanged;
+        if (plcModel.ItemRevWaitFromPLC != null)
+            plcModel.ItemRevWaitFromPLC.PropertyChanged += PlcTreeNode_RevWait_PropertyChanged;
+        if (plcModel.ItemSendWaitToPLC != null)
+            plcModel.ItemSendWaitToPLC.PropertyChanged += PlcTreeNode_SendWait_PropertyChanged;
+        if (plcModel.ItemModelNumber != null)
+            plcModel.ItemModelNumber.PropertyChanged += PlcTreeNode_ModuleNo_PropertyChanged;
     }
     private void PlcTreeNode_Instrument_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
@@ -182,19 +182,19 @@ public partial class PLCWindowViewModel : ObservableObject
             MakeDisplayModel(PlcTreeNode);
         }
     }
-    private void MakeDisplayModel(PLCModel pLCModel)
+    private void MakeDisplayModel(PLCModel plcModel)
     {
-        if (pLCModel.DispModelNumber != pLCModel.ItemModelNumber.Value)
+        if (plcModel.DispModelNumber != plcModel.ItemModelNumber.Value)
         {
-            pLCModel.DispModelNumber = pLCModel.ItemModelNumber.Value;
+            plcModel.DispModelNumber = plcModel.ItemModelNumber.Value;
         }
-        if (pLCModel.IsFirstModel)
+        if (plcModel.IsFirstModel)
         {
             // Node 0 always stays visible. Node i is shown only while i < DispModelNumber, so a
             // model number of 3 shows nodes 1 and 2 and hides the rest.
             for (ushort i = 1; i < ActiveDevice.PlcTreeNodes.Count; i++)
             {
-                if (i < pLCModel.DispModelNumber)
+                if (i < plcModel.DispModelNumber)
                 {
                     ActiveDevice.PlcTreeNodes[i].IsVisible = true;
                 }
@@ -205,38 +205,38 @@ public partial class PLCWindowViewModel : ObservableObject
             }
         }
     }
-    private void MakePlcItems(PLCModel pLCModel)
+    private void MakePlcItems(PLCModel plcModel)
     {
-        if (pLCModel == null || ActiveDevice == null)
+        if (plcModel == null || ActiveDevice == null)
             return;
 
         try
         {
-            var queryCommonInfos = ActiveDevice.ComCheck.SifCommonInfos.ToList().FindAll(x => x.Instrument.Equals(pLCModel.Instrument))
+            var queryCommonInfos = ActiveDevice.ComCheck.SifCommonInfos.ToList().FindAll(x => x.Instrument.Equals(plcModel.Instrument))
                 .OrderBy(n => n.BranchNumber);
-            pLCModel.SystemItem = new ObservableCollection<ItemCommonInfo>(queryCommonInfos);
+            plcModel.SystemItem = new ObservableCollection<ItemCommonInfo>(queryCommonInfos);
 
             // Each head item must occur exactly once for this instrument, or Single throws. The
             // catch then ends the build with later items unset and IsRequestConfig left false.
-            pLCModel.ItemModelNumber = pLCModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.MODEL_NUMBER);
-            pLCModel.ItemModelNumber.Name = Resources.SIF_34;
+            plcModel.ItemModelNumber = plcModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.MODEL_NUMBER);
+            plcModel.ItemModelNumber.Name = Resources.SIF_34;
             // Item values are loaded from the Disp fields, so values loaded from a file or set
             // earlier replace what the item held.
-            pLCModel.ItemModelNumber.Value = pLCModel.DispModelNumber;
+            plcModel.ItemModelNumber.Value = plcModel.DispModelNumber;
 
-            pLCModel.ItemRegAddrStart = pLCModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.ADDR_START);
-            pLCModel.ItemRegAddrStart.Name = Resources.SIF_07;
-            pLCModel.ItemRegAddrStart.Value = pLCModel.DispAddrStart;
+            plcModel.ItemRegAddrStart = plcModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.ADDR_START);
+            plcModel.ItemRegAddrStart.Name = Resources.SIF_07;
+            plcModel.ItemRegAddrStart.Value = plcModel.DispAddrStart;
 
-            pLCModel.ItemRevWaitFromPLC = pLCModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.REV_WAIT);
-            pLCModel.ItemRevWaitFromPLC.Name = Resources.SIF_08;
-            pLCModel.ItemRevWaitFromPLC.Value = pLCModel.DispRevWait;
+            plcModel.ItemRevWaitFromPLC = plcModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.REV_WAIT);
+            plcModel.ItemRevWaitFromPLC.Name = Resources.SIF_08;
+            plcModel.ItemRevWaitFromPLC.Value = plcModel.DispRevWait;
 
-            pLCModel.ItemSendWaitToPLC = pLCModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.SEND_WAIT);
-            pLCModel.ItemSendWaitToPLC.Name = Resources.SIF_09;
-            pLCModel.ItemSendWaitToPLC.Value = pLCModel.DispSendWait;
+            plcModel.ItemSendWaitToPLC = plcModel.SystemItem.Single(x => x.GroupNumber == (ushort)SifGroupCommonInfo.HEAD && x.BranchNumber == (ushort)SifBranchCommonInfo.SEND_WAIT);
+            plcModel.ItemSendWaitToPLC.Name = Resources.SIF_09;
+            plcModel.ItemSendWaitToPLC.Value = plcModel.DispSendWait;
 
-            pLCModel.IsRequestConfig = true;
+            plcModel.IsRequestConfig = true;
         }
         catch (Exception)
         {
@@ -429,7 +429,7 @@ public partial class PLCWindowViewModel : ObservableObject
     }
     private void SifBit_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-        if (sender is SifBit _sifBit)
+        if (sender is SifBit sifBit)
         {
             if (e.PropertyName == "BitCheck")
             {
@@ -437,11 +437,11 @@ public partial class PLCWindowViewModel : ObservableObject
                 // throws on no match or more than one. Setting itemInfo.Value goes through
                 // SifBitItem_PropertyChanged, so GetSifBits runs again and recomputes addresses
                 // and slot limits.
-                var itemInfo = PlcTreeNode.SystemItem.Single(x => x.Address == _sifBit.Address);
-                int mask = (ushort)(1 << _sifBit.BitNumber);
+                var itemInfo = PlcTreeNode.SystemItem.Single(x => x.Address == sifBit.Address);
+                int mask = (ushort)(1 << sifBit.BitNumber);
                 // Only the low 16 bits of the item value are kept when the bit is merged in.
                 int value = (ushort)itemInfo.Value;
-                if (_sifBit.BitCheck)
+                if (sifBit.BitCheck)
                     value |= mask;
                 else
                     value &= ~mask;
@@ -453,12 +453,12 @@ public partial class PLCWindowViewModel : ObservableObject
     [RelayCommand]
     void ChangeNode(object sender)
     {
-        if (sender is PLCModel pLCModel)
+        if (sender is PLCModel plcModel)
         {
-            PlcTreeNode = pLCModel;
+            PlcTreeNode = plcModel;
             // Picking the first model returns to page 0 unless one of its monitor, setting or
             // register views is set.
-            if (pLCModel.IsFirstModel)
+            if (plcModel.IsFirstModel)
             {
                 if (PlcTreeNode.IsVisMonitor || PlcTreeNode.IsVisSetting || PlcTreeNode.IsVisPlcRegistor)
                     return;
@@ -543,7 +543,7 @@ public partial class PLCWindowViewModel : ObservableObject
                 List<(string, ushort, short)> itemsNormal = new List<(string, ushort, short)>();
                 // One block request starts at the address-start item's address, with its length
                 // set to the number of items for this instrument.
-                itemsNormal.Add((PlcTreeNode.ItemRegAddrStart.Address, (ushort)PlcTreeNode.SystemItem.Count, (short)500));
+                itemsNormal.Add((PlcTreeNode.ItemRegAddrStart.Address, (ushort)PlcTreeNode.SystemItem.Count, 500));
 
                 if (itemsNormal.Count > 0)
                 {
@@ -617,7 +617,7 @@ public partial class PLCWindowViewModel : ObservableObject
                 }
 
                 List<(string, ushort, short)> itemsNormal = new List<(string, ushort, short)>();
-                itemsNormal.Add((PlcTreeNode.ItemRegAddrStart.Address, (ushort)PlcTreeNode.SystemItem.Count, (short)500));
+                itemsNormal.Add((PlcTreeNode.ItemRegAddrStart.Address, (ushort)PlcTreeNode.SystemItem.Count, 500));
 
                 if (itemsNormal.Count > 0)
                 {

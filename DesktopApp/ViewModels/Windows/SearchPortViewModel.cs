@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DesktopApp.Models;
 using DesktopApp.Properties;
+using TalvilioComm;
 using TalvilioDBase;
 using Wpf.Ui;
 using Wpf.Ui.Abstractions.Controls;
@@ -112,9 +113,9 @@ namespace DesktopApp.ViewModels.Windows
                 // and 3 marks it as not the device. Any other value keeps the device assumed and
                 // offline.
                 short i = await Task.Run(() => { return ActiveDevice.ComCheck.ConnectChk(neqNo); });
-                if (i == 2)
+                if (i == (short)ComCheck.ResultCode.RESULT_CODE_NORMAL)
                     _IsCanOnline = true;
-                else if (i == 3)
+                else if (i == (short)ComCheck.ResultCode.RESULT_CODE_ERROR_SEND)
                     _IsDevice = false;
 
                 // Records whether the port was open before it is closed. The port is always closed
